@@ -1,0 +1,11 @@
+namespace BLCommon
+{
+  /// <summary>
+  /// Warnings raised while the data are loaded.
+  /// </summary>
+  public enum ErorrWarning
+  {
+    SERVERLESS,
+    UNSUPPORTED_FILE,
+  }
+}

@@ -1,0 +1,15 @@
+namespace BLCommon
+{
+  public interface IRegistryKey
+  {
+    IRegistryKey CreateSubKey(string _name);
+
+    string[] GetSubKeyNames();
+
+    object GetValue(string _name);
+
+    IRegistryKey OpenSubKey(string _name);
+
+    void SetValue(string _name, object _value);
+  }
+}

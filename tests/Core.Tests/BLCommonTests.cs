@@ -1,0 +1,48 @@
+using System.IO;
+using System.Linq;
+using BLCommon;
+using Xunit;
+
+namespace Core.Tests
+{
+  public class BLCommonTests
+  {
+    [Fact]
+    public void SwitchCollectsItsValuesAndAnAbsentSwitchIsEmpty()
+    {
+      var args = new Arguments(new[] { "app.exe", "-scan", "one", "-other", "-scan", "two" });
+
+      Assert.Equal(new[] { "one", "two" }, args["scan"]);
+      Assert.Empty(args["uninstall"]);
+      Assert.Single(args["other"]);
+    }
+
+    [Fact]
+    public void CommandLineKeepsAQuotedFolderWhole()
+    {
+      var args = new Arguments("\"C:\\Program Files\\app.exe\"  -scan \"D:\\My Data\\CT\" -uninstall");
+
+      Assert.Equal(new[] { "D:\\My Data\\CT" }, args["scan"]);
+      Assert.NotEmpty(args["uninstall"]);
+    }
+
+    [Fact]
+    public void ContextMenuCommandParsesBackToTheScannedFolder()
+    {
+      string command = string.Format(ClickOnceHelper.ContextMenuCommandFormat, "C:\\Apps\\app.exe")
+        .Replace("%1", "E:\\Patients 2024");
+
+      Assert.Equal(new[] { "E:\\Patients 2024" }, new Arguments(command)["scan"]);
+    }
+
+    [Fact]
+    public void EndPathBySeparatorAddsOnlyAMissingSeparator()
+    {
+      string separator = Path.DirectorySeparatorChar.ToString();
+
+      Assert.Equal("data" + separator, FileCommon.EndPathBySeparator("data"));
+      Assert.Equal("data" + separator, FileCommon.EndPathBySeparator("data" + separator));
+      Assert.Null(FileCommon.EndPathBySeparator(null));
+    }
+  }
+}

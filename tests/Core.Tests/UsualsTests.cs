@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Usuals;
+using Xunit;
+
+namespace Core.Tests
+{
+  public class UsualsTests
+  {
+    private enum State { First, Second, Third }
+
+    /// <summary>
+    /// A context whose posted callbacks wait until the test runs them on its own thread.
+    /// </summary>
+    private class QueueContext : SynchronizationContext
+    {
+      public BlockingCollection<Action> Posted { get; } = new BlockingCollection<Action>();
+
+      public override void Post(SendOrPostCallback _callback, object _state)
+      {
+        Posted.Add(() => _callback(_state));
+      }
+    }
+
+    [Fact]
+    public void DispatchedHandlerRunsOnTheCapturedContext()
+    {
+      var context = new QueueContext();
+      SynchronizationContext previous = SynchronizationContext.Current;
+      SynchronizationContext.SetSynchronizationContext(context);
+      try
+      {
+        int handler_thread = -1;
+        EventHandler<EventArgs> handler = EventTools.EventHandlerDispatched<EventArgs>(
+          (sender, e) => handler_thread = Environment.CurrentManagedThreadId);
+
+        var other = new Thread(() => handler(this, EventArgs.Empty));
+        other.Start();
+        other.Join();
+        Assert.Equal(-1, handler_thread);
+
+        Assert.True(context.Posted.TryTake(out Action posted, 1000));
+        posted();
+        Assert.Equal(Environment.CurrentManagedThreadId, handler_thread);
+      }
+      finally
+      {
+        SynchronizationContext.SetSynchronizationContext(previous);
+      }
+    }
+
+    [Fact]
+    public void SenderEvaluateGivesNullForAnotherType()
+    {
+      object sender = "text";
+
+      Assert.Null(sender.SenderEvaluate<Exception>());
+      Assert.Equal("text", EventTools.SenderEvaluate<string>(sender));
+    }
+
+    [Fact]
+    public void ToggleStateWrapsToTheFirstValue()
+    {
+      Assert.Equal(State.Second, State.First.ToggleState());
+      Assert.Equal(State.First, State.Third.ToggleState());
+    }
+  }
+}
