@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using BLCommon;
+
+namespace BL
+{
+  /// <summary>
+  /// The folders to watch.
+  /// </summary>
+  public interface IFolders
+  {
+    int Count { get; }
+
+    IEnumerable<FolderInfo> Folders { get; }
+
+    IEnumerable<string> PathList { get; }
+  }
+
+  /// <summary>
+  /// The settings as the program's parts use them.
+  /// </summary>
+  public interface ISetupBL
+  {
+    /// <summary>
+    /// True when the program scans folders given on its command line.
+    /// </summary>
+    bool IsPredefinedFolderToWatch();
+
+    IFolders GetFoldersToWatch();
+
+    void SetPredefinedFoldersToWatch(IEnumerable<string> _folders);
+
+    bool IsDatabaseDisabled();
+
+    bool DbConnectionStringDefined();
+
+    bool GetIsServer();
+
+    bool GetDoNotShowDbProblemWindow();
+
+    void SetDoNotShowDbProblemWindow(bool _do_not_show);
+
+    void SetDoseDrawing(int _dose_drawing);
+
+    void SetROIsVisible(bool _is_visible);
+  }
+}

@@ -1,0 +1,19 @@
+using System;
+using BLCommon;
+using Usuals;
+
+namespace BL
+{
+  /// <summary>
+  /// The warnings raised while the data are loaded.
+  /// </summary>
+  public class LoadingInformations
+  {
+    public event EventHandler<EventTools.ValueEventArgs<ErorrWarning>> WarningAdded;
+
+    public void AddWarning(ErorrWarning _warning)
+    {
+      WarningAdded?.Invoke(this, new EventTools.ValueEventArgs<ErorrWarning>(_warning));
+    }
+  }
+}

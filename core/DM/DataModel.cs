@@ -1,0 +1,8 @@
+using Usuals;
+
+namespace DM
+{
+  public class DataModel : InstanceCounter<DataModel>
+  {
+  }
+}
