@@ -45,6 +45,7 @@ namespace BL
       }
 
       IsolineSetupDM = _isoline_setup ?? new IsolineSetupDM();
+      FoldersBL = new FoldersBL(_setup, SetupBL, mStore);
     }
 
     #endregion
@@ -99,10 +100,7 @@ namespace BL
       get { return mStore; }
     }
 
-    public DatabaseBL PlanDBL
-    {
-      get { return mStore; }
-    }
+    public IPlanDBL PlanDBL { get; } = new PlanDBL();
 
     public INewBL_Series SeriesBL
     {
@@ -133,6 +131,19 @@ namespace BL
     {
       get { return mStore; }
     }
+
+    public IExportDBL ExportDBL
+    {
+      get { return mStore; }
+    }
+
+    public INewBL_Export ExportBL { get; } = new ExportBL();
+
+    public IFoldersBL FoldersBL { get; }
+
+    public LicenseBL LicenseBL { get; } = new LicenseBL();
+
+    public SetupDM SetupDM { get; } = new SetupDM();
 
     /// <summary>
     /// The store when it is a database, null when the program runs without one.
@@ -298,6 +309,14 @@ namespace BL
     public Task Release()
     {
       return PauseAsync();
+    }
+
+    /// <summary>
+    /// Prepares, in the background, the ROI contours of the opened structure set for the viewer.
+    /// </summary>
+    public Task PopulateAdditionalData(StructureSet _structure_set)
+    {
+      return _structure_set == null ? Task.CompletedTask : new RoiUpdater().UpdateAsync(_structure_set);
     }
 
     private void Populate(List<string> _folders, CancellationToken _token)

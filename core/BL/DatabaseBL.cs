@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using BLCommon;
 using DataModelAbstraction;
 using DM;
 using Microsoft.Data.Sqlite;
@@ -16,7 +17,7 @@ namespace BL
   /// file, or an in-memory database when the program runs without one. Every access is
   /// serialized, since a connection serves one caller at a time.
   /// </summary>
-  public class DatabaseBL : INewBL_Patient, INewBL_Plan, INewBL_Series, INewBL_ObjectQueries, IDataModelAbstraction
+  public class DatabaseBL : INewBL_Patient, INewBL_Plan, INewBL_Series, IExportDBL, IDataModelAbstraction
   {
     #region Constants
 
@@ -239,6 +240,95 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
           return plans.Count == 1 ? plans[0] : (long?)null;
         }
       });
+    }
+
+    #endregion
+
+    #region Objects
+
+    private const string ObjectColumns = "SELECT DbID, PatientDbID, Kind, UID, ParentUID, Label, Name, Number, FrameOfReferenceUID, Path FROM Object";
+
+    private static ObjectRecord ReadObject(SqliteDataReader _reader)
+    {
+      return new ObjectRecord
+      {
+        DbID = _reader.GetInt64(0),
+        PatientDbID = _reader.GetInt64(1),
+        Kind = _reader.GetString(2),
+        UID = _reader.GetString(3),
+        ParentUID = _reader.IsDBNull(4) ? null : _reader.GetString(4),
+        Label = _reader.IsDBNull(5) ? null : _reader.GetString(5),
+        Name = _reader.IsDBNull(6) ? null : _reader.GetString(6),
+        Number = _reader.IsDBNull(7) ? (int?)null : _reader.GetInt32(7),
+        FrameOfReferenceUID = _reader.IsDBNull(8) ? null : _reader.GetString(8),
+        Path = _reader.IsDBNull(9) ? null : _reader.GetString(9),
+      };
+    }
+
+    public ObjectRecord GetObject(long _db_id)
+    {
+      lock (mLock)
+      {
+        return Query(ObjectColumns + " WHERE DbID = @id", ReadObject, ("@id", _db_id)).FirstOrDefault();
+      }
+    }
+
+    public IList<ObjectRecord> GetPatientObjects(long _patient_id)
+    {
+      lock (mLock)
+      {
+        return Query(ObjectColumns + " WHERE PatientDbID = @patient ORDER BY DbID", ReadObject, ("@patient", _patient_id));
+      }
+    }
+
+    public IList<(string PatientName, string Path)> GetFiles(long _patient_id, long? _db_id)
+    {
+      IList<ObjectRecord> objects = GetPatientObjects(_patient_id);
+      ObjectRecord selected = _db_id.HasValue ? objects.FirstOrDefault(o => o.DbID == _db_id.Value) : null;
+      string name;
+      lock (mLock)
+      {
+        name = Scalar("SELECT Name FROM Patient WHERE DbID = @id", ("@id", _patient_id)) as string;
+      }
+
+      // A series is exported with its images.
+      return objects.Where(o => o.Path != null && (!_db_id.HasValue || o == selected || (selected?.Kind == "Series" && o.Kind == "Image" && o.ParentUID == selected.UID)))
+        .Select(o => (name, o.Path)).ToList();
+    }
+
+    #endregion
+
+    #region Folders
+
+    /// <summary>
+    /// Adds the folders to the shared configuration, or updates their lock.
+    /// </summary>
+    public void SaveFolders(IEnumerable<FolderInfo> _folders)
+    {
+      lock (mLock)
+      {
+        foreach (FolderInfo folder in _folders)
+        {
+          Execute(@"INSERT INTO Folder (Name, Path, LockedState, LockedSince) VALUES (@name, @path, @state, @since)
+ON CONFLICT(Path) DO UPDATE SET LockedState = @state, LockedSince = @since",
+            ("@name", folder.Name), ("@path", folder.Path), ("@state", folder.LockedState),
+            ("@since", folder.LockedSince?.ToString(DateFormat, CultureInfo.InvariantCulture)));
+        }
+      }
+    }
+
+    public List<FolderInfo> GetFolders()
+    {
+      lock (mLock)
+      {
+        return Query("SELECT Name, Path, LockedState, LockedSince FROM Folder ORDER BY DbID", reader => new FolderInfo
+        {
+          Name = reader.IsDBNull(0) ? null : reader.GetString(0),
+          Path = reader.GetString(1),
+          LockedState = reader.IsDBNull(2) ? 0 : reader.GetInt32(2),
+          LockedSince = reader.IsDBNull(3) ? (DateTime?)null : DateTime.ParseExact(reader.GetString(3), DateFormat, CultureInfo.InvariantCulture),
+        });
+      }
     }
 
     #endregion

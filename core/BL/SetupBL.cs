@@ -40,7 +40,12 @@ namespace BL
     public void LoadFoldersToWatch()
     {
       mSetup.GetFoldersToWatch(out IList<FolderInfo> folders);
-      mFoldersToWatch = folders?.ToList() ?? new List<FolderInfo>();
+      SetFoldersToWatch(folders ?? new List<FolderInfo>());
+    }
+
+    public void SetFoldersToWatch(IEnumerable<FolderInfo> _folders)
+    {
+      mFoldersToWatch = _folders.ToList();
     }
 
     public bool IsDatabaseDisabled()

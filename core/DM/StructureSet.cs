@@ -46,5 +46,10 @@ namespace DM
     public string Name { get; set; }
 
     public IReadOnlyList<double[]> Contours { get; set; }
+
+    /// <summary>
+    /// The contours keyed by the z of their slice, once prepared for the viewer.
+    /// </summary>
+    public IReadOnlyDictionary<double, IReadOnlyList<double[]>> SliceContours { get; set; }
   }
 }
