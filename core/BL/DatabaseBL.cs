@@ -119,6 +119,15 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
           case PlanClass:
             var plan = new Plan(_data_set);
             AddObject(patient_id, "Plan", plan.SOPInstanceUID, plan.ReferencedStructureSetUID, plan.Label, plan.Name, null, plan.FrameOfReference.UID, _path);
+            // Beams and application setups are listed under their plan.
+            for (int i = 0; i < plan.Beams.Count; i++)
+            {
+              AddObject(patient_id, "Beam", plan.SOPInstanceUID + "/B" + i, plan.SOPInstanceUID, null, plan.Beams[i].Name, i, null, null);
+            }
+            for (int i = 0; i < plan.ApplicationSetups.Count; i++)
+            {
+              AddObject(patient_id, "ApplicationSetup", plan.SOPInstanceUID + "/A" + i, plan.SOPInstanceUID, null, plan.ApplicationSetups[i].Name, i, null, null);
+            }
             break;
           case DoseClass:
             var dose = new Dose(_data_set);
