@@ -78,9 +78,19 @@ namespace BL
       mSetup.SetDoNotShowDbProblemWindow(_do_not_show);
     }
 
+    public int GetDoseDrawing()
+    {
+      return mSetup.GetDoseDrawing();
+    }
+
     public void SetDoseDrawing(int _dose_drawing)
     {
       mSetup.SetDoseDrawing(_dose_drawing);
+    }
+
+    public bool GetROIsVisible()
+    {
+      return mSetup.GetROIsVisible();
     }
 
     public void SetROIsVisible(bool _is_visible)

@@ -15,6 +15,8 @@ namespace VM
   /// </summary>
   public interface ICurrentPatientProvider
   {
+    PatientVM OpenedPatient { get; }
+
     void SetOpenedPatient(PatientVM _patient);
 
     void SetOpenedPlan(PlanVM _plan);
