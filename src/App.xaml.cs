@@ -544,6 +544,7 @@ namespace Telvivel
 
                 List<Object> active_information = ReleaseViewModel();
                 await CreateNewDataFramework();
+                DataFramework.LoadingInformations.WarningAdded += EventTools.EventHandlerDispatched<EventTools.ValueEventArgs<ErorrWarning>>(LoadingInformations_WarningAdded);
 
                 if (folders != null)
                 {

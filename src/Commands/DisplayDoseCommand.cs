@@ -46,7 +46,7 @@ namespace Telvivel.Commands
 
 		#region ICommand Handling
 
-		public bool CanExecute(object _parameter) => true;
+		public bool CanExecute(object _parameter) => CanExecuteCommand;
 
 		public void Execute(object _parameter)
 		{

@@ -2,7 +2,6 @@ namespace Telvivel.Commands
 {
 	using BL;
 	using BLCommon;
-	using DataFramework;
 	using NewBL;
 	using System;
 	using System.ComponentModel;

@@ -1,7 +1,6 @@
 namespace Telvivel.Commands
 {
 	using BL;
-	using DataFramework;
 	using DataModelAbstraction;
 	using DM;
 	using NewBL;
@@ -137,7 +136,8 @@ namespace Telvivel.Commands
 		private void StartSeriesPopulation(long _patient_id, long _series_id, INewBL_Series _series_bl)
 		{
 			var partial_data_model_populator_support = GetPartialDataModelPopulatorSupport();
-			partial_data_model_populator_support.OpenableDataInitializationFinished += EventTools.EventHandlerDispatched<EventTools.AddedEventArgs<DM.IDataCommon>>(OpenableDataInitializationFinished);
+			mOpenableDataInitializationFinished = EventTools.EventHandlerDispatched<EventTools.AddedEventArgs<DM.IDataCommon>>(OpenableDataInitializationFinished);
+			partial_data_model_populator_support.OpenableDataInitializationFinished += mOpenableDataInitializationFinished;
 			partial_data_model_populator_support.StartPopulateSeriesObjectsAsync(_patient_id, _series_id, _series_bl);
 		}
 

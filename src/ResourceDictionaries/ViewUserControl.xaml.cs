@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telvivel.Commands;
-using Telvivel.DM;
-using Telvivel.VM.Commands;
-using Telvivel.VM.ViewerViewModel;
+using DM;
+using VM.Commands;
+using VM.ViewerViewModel;
 
 
 namespace Telvivel.ResourceDictionaries

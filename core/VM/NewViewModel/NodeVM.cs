@@ -85,7 +85,7 @@ namespace VM.NewViewModel
       Doses = Nodes(objects, "Dose", o => new DoseVM(o));
       StructureSets = Nodes(objects, "StructureSet", o => new StructureSetVM(o));
       RTImages = Nodes(objects, "RTImage", o => new RTImageVM(o));
-      AllData = new AllDataVM(DbID);
+      AllData = new AllDataVM(this);
       mSelectionManager?.Register(this);
       mSelectionManager?.Register(AllData);
       NotifyPropertyChanged(string.Empty);
@@ -159,9 +159,12 @@ namespace VM.NewViewModel
   /// </summary>
   public class AllDataVM : NodeVM
   {
-    public AllDataVM(long _patient_id)
-      : base(_patient_id, NodeType.AllData, _patient_id, null)
+    public AllDataVM(PatientVM _patient)
+      : base(_patient.DbID, NodeType.AllData, _patient.DbID, null)
     {
+      Patient = _patient;
     }
+
+    public PatientVM Patient { get; }
   }
 }

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Telvivel.ResourceDictionaries.About
+{
+	/// <summary>
+	/// A page of the quick guide.
+	/// </summary>
+	public partial class QG_Search : Page
+	{
+		public QG_Search()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Telvivel.ResourceDictionaries.About
+{
+	/// <summary>
+	/// A page of the quick guide.
+	/// </summary>
+	public partial class QG_SelectionInfo : Page
+	{
+		public QG_SelectionInfo()
+		{
+			InitializeComponent();
+		}
+	}
+}
