@@ -25,6 +25,7 @@ namespace BL
     private readonly DatabaseBL mStore = new DatabaseBL();
     private string mDatabaseFolder;
     private bool mDatabaseUsed;
+    private bool mEmptyOnUse;
     private bool mUnableToUseDatabase;
     private bool mIsStopping;
     private bool mIsResetting;
@@ -203,8 +204,9 @@ namespace BL
         Directory.CreateDirectory(_folder);
       }
 
-      mStore.Open(SetupBL.DbConnectionStringDefined() ? Setup.GetDbConnectionString() : "Data Source=" + GetFullDatabasePath());
+      mStore.Open(SetupBL.DbConnectionStringDefined() ? Setup.GetDbConnectionString() : "Data Source=" + GetFullDatabasePath(), mEmptyOnUse);
       mDatabaseUsed = true;
+      mEmptyOnUse = false;
 
       return true;
     }
@@ -220,7 +222,8 @@ namespace BL
     }
 
     /// <summary>
-    /// Drops what the store holds, so that the next UseDatabase starts empty.
+    /// Drops what the store holds, and what the database holds when the next UseDatabase opens
+    /// it, so that it starts empty.
     /// </summary>
     public void ResetDatabase()
     {
@@ -229,10 +232,7 @@ namespace BL
       {
         mStore.Drop();
         mDatabaseUsed = false;
-        if (mDatabaseFolder != null && !SetupBL.DbConnectionStringDefined() && File.Exists(GetFullDatabasePath()))
-        {
-          File.Delete(GetFullDatabasePath());
-        }
+        mEmptyOnUse = true;
       }
       finally
       {

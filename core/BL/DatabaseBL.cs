@@ -59,11 +59,13 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
 
     #region Connection
 
+    private const string DropTables = "DROP TABLE IF EXISTS Patient; DROP TABLE IF EXISTS Object; DROP TABLE IF EXISTS Folder;";
+
     /// <summary>
-    /// Replaces the connection by one to the given database, creating its tables. Throws when the
-    /// database cannot be opened.
+    /// Replaces the connection by one to the given database, creating its tables, emptied first
+    /// when asked. Throws when the database cannot be opened.
     /// </summary>
-    public void Open(string _connection_string)
+    public void Open(string _connection_string, bool _empty = false)
     {
       var connection = new SqliteConnection(_connection_string);
       connection.Open();
@@ -72,7 +74,7 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
       {
         mConnection?.Dispose();
         mConnection = connection;
-        Execute(Schema);
+        Execute((_empty ? DropTables : string.Empty) + Schema);
       }
     }
 
@@ -83,11 +85,10 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
     {
       lock (mLock)
       {
-        Execute("DROP TABLE IF EXISTS Patient; DROP TABLE IF EXISTS Object; DROP TABLE IF EXISTS Folder;");
+        Execute(DropTables);
       }
 
       Open(InMemory);
-      SqliteConnection.ClearAllPools();
     }
 
     #endregion

@@ -40,12 +40,7 @@ namespace VM
     {
       mStore = _patient_dbl;
       SelectionManager = new SelectionManager(PatientList);
-
-      int count = mStore.CountPatients(null);
-      foreach (IPatientDMA patient in mStore.GetPatients(null, new DataModelAbstraction.PatientSortRule(PatientSortProperty.ID, DataModelAbstraction.SortDirection.Ascending), 0, count))
-      {
-        AddPatient(patient);
-      }
+      SynchronizePatients(false);
 
       mPatientAddedHandler = EventTools.EventHandlerDispatched<EventTools.AddedEventArgs<IPatientDMA>>((sender, e) => AddPatient(e.ObjectAdded));
       mStore.PatientAdded += mPatientAddedHandler;
@@ -60,10 +55,17 @@ namespace VM
     /// </summary>
     public ObservableCollection<PatientObjectItem_VM> PatientObjects { get; } = new ObservableCollection<PatientObjectItem_VM>();
 
+    /// <summary>
+    /// A new list takes in the patients the store holds by then.
+    /// </summary>
     public VirtualizingCollection<PatientVM> PatientsVirtualList
     {
       get { return mPatientsVirtualList; }
-      set { SetField(ref mPatientsVirtualList, value); }
+      set
+      {
+        SetField(ref mPatientsVirtualList, value);
+        SynchronizePatients(false);
+      }
     }
 
     public PatientVM CurrentPatient
@@ -115,15 +117,7 @@ namespace VM
     public void ForceCurrentPatientRefresh()
     {
       CurrentPatient?.Refresh();
-
-      PatientObjects.Clear();
-      int count = mStore.CountPatients(null);
-      foreach (IPatientDMA patient in mStore.GetPatients(null, new DataModelAbstraction.PatientSortRule(PatientSortProperty.ID, DataModelAbstraction.SortDirection.Ascending), 0, count))
-      {
-        Patient_VM patient_vm = PatientList.FirstOrDefault(p => p.DbID == patient.DbID);
-        patient_vm?.Update(patient, mStore.GetPatientObjects(patient.DbID));
-        patient_vm?.Objects.ToList().ForEach(PatientObjects.Add);
-      }
+      SynchronizePatients(true);
     }
 
     /// <summary>
@@ -151,6 +145,32 @@ namespace VM
     {
       mStore.PatientAdded -= mPatientAddedHandler;
       PatientsVirtualList?.Dispose();
+    }
+
+    /// <summary>
+    /// Adds the patients missing from the list; the others' objects are read again on request.
+    /// </summary>
+    private void SynchronizePatients(bool _refresh_objects)
+    {
+      if (_refresh_objects)
+      {
+        PatientObjects.Clear();
+      }
+
+      int count = mStore.CountPatients(null);
+      foreach (IPatientDMA patient in mStore.GetPatients(null, new DataModelAbstraction.PatientSortRule(PatientSortProperty.ID, DataModelAbstraction.SortDirection.Ascending), 0, count))
+      {
+        Patient_VM patient_vm = PatientList.FirstOrDefault(p => p.DbID == patient.DbID);
+        if (patient_vm == null)
+        {
+          AddPatient(patient);
+        }
+        else if (_refresh_objects)
+        {
+          patient_vm.Update(patient, mStore.GetPatientObjects(patient.DbID));
+          patient_vm.Objects.ToList().ForEach(PatientObjects.Add);
+        }
+      }
     }
 
     private void AddPatient(IPatientDMA _patient)

@@ -25,6 +25,14 @@ namespace VM
 
     public SortDirection SortDirection { get; set; }
 
+    /// <summary>
+    /// The rule and its direction, as the sort box shows them.
+    /// </summary>
+    public override string ToString()
+    {
+      return Rule + (SortDirection == SortDirection.Ascending ? " \u2191" : " \u2193");
+    }
+
     public static IEnumerable GetSortRulesList()
     {
       return new List<SortRule_VM>

@@ -89,10 +89,11 @@ namespace Core.Tests
       Assert.True(client.UseDatabase(database_folder));
       Assert.Equal(2, client.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).Count());
 
-      server.ResetDatabase();
-      Assert.False(File.Exists(server.GetFullDatabasePath()));
-      server.UseDatabase(database_folder);
-      Assert.Equal(0, server.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).Count());
+      // A refresh builds a new framework, resets the database, then uses it.
+      var refreshed = new DataFramework(new TestSetup(folder), new List<string>(), null);
+      refreshed.ResetDatabase();
+      refreshed.UseDatabase(database_folder);
+      Assert.Equal(0, refreshed.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).Count());
     }
 
     [Fact]
