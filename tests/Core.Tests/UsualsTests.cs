@@ -59,6 +59,34 @@ namespace Core.Tests
       Assert.Equal("text", EventTools.SenderEvaluate<string>(sender));
     }
 
+    private class Recorder : System.Diagnostics.TraceListener
+    {
+      public string Text = string.Empty;
+
+      public override void Write(string _message) => Text += _message;
+
+      public override void WriteLine(string _message) => Text += _message + "\n";
+    }
+
+    [Fact]
+    public void TheLoggerWritesToTraceWhereThereIsNoEventLog()
+    {
+      var recorder = new Recorder();
+      System.Diagnostics.Trace.Listeners.Add(recorder);
+      try
+      {
+        Log.LogManager.GetLogger().Info("scan started");
+        Log.LogManager.GetLogger().Error(new InvalidOperationException("no folder"));
+      }
+      finally
+      {
+        System.Diagnostics.Trace.Listeners.Remove(recorder);
+      }
+
+      Assert.Contains("scan started", recorder.Text);
+      Assert.Contains("no folder", recorder.Text);
+    }
+
     [Fact]
     public void ToggleStateWrapsToTheFirstValue()
     {
