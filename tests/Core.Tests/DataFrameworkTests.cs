@@ -97,6 +97,19 @@ namespace Core.Tests
     }
 
     [Fact]
+    public void AUserConnectionStringNamesTheDatabase()
+    {
+      string path = Path.Combine(TestSetup.NewFolder(), "user.sqlite");
+      var framework = new DataFramework(new TestSetup { ConnectionString = "Data Source=" + path }, new List<string>(), null);
+
+      Assert.True(framework.SetupBL.DbConnectionStringDefined());
+      Assert.True(framework.UseDatabase(Path.Combine(TestSetup.NewFolder(), "unused")));
+      Assert.Equal("Data Source=" + path, framework.GetFullDatabasePath());
+      Assert.True(File.Exists(path));
+      Assert.NotNull(framework.DatabaseBL);
+    }
+
+    [Fact]
     public void WithoutADatabaseThePopulationRunsInMemory()
     {
       string folder = TestSetup.NewFolder();
