@@ -352,11 +352,6 @@ namespace BL
           mStore.Add(data_set, _path);
         }
       }
-      catch (NotSupportedException ex)
-      {
-        LogManager.GetLogger().Warn(ex);
-        LoadingInformations.AddWarning(ErorrWarning.UNSUPPORTED_FILE);
-      }
       catch (Exception ex)
       {
         LogManager.GetLogger().Warn(ex);

@@ -311,12 +311,13 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
     #region Folders
 
     /// <summary>
-    /// Adds the folders to the shared configuration, or updates their lock.
+    /// Makes the shared configuration the given folders, with their lock.
     /// </summary>
     public void SaveFolders(IEnumerable<FolderInfo> _folders)
     {
       lock (mLock)
       {
+        Execute("DELETE FROM Folder");
         foreach (FolderInfo folder in _folders)
         {
           Execute(@"INSERT INTO Folder (Name, Path, LockedState, LockedSince) VALUES (@name, @path, @state, @since)

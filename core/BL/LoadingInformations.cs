@@ -10,10 +10,5 @@ namespace BL
   public class LoadingInformations
   {
     public event EventHandler<EventTools.ValueEventArgs<ErorrWarning>> WarningAdded;
-
-    public void AddWarning(ErorrWarning _warning)
-    {
-      WarningAdded?.Invoke(this, new EventTools.ValueEventArgs<ErorrWarning>(_warning));
-    }
   }
 }

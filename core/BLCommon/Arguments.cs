@@ -6,8 +6,7 @@ namespace BLCommon
 {
   /// <summary>
   /// Command-line switches: "-name" or "--name", followed by the switch's values up to the next
-  /// switch. A switch may be repeated, and its values add up. A switch given without a value holds
-  /// one empty value, so it still counts as present.
+  /// switch. A switch may be repeated, and its values add up.
   /// </summary>
   public class Arguments
   {
@@ -27,7 +26,7 @@ namespace BLCommon
     }
 
     /// <summary>
-    /// Every value of the switch, an empty sequence when it is absent.
+    /// Every value of the switch, an empty sequence when it is absent or given without a value.
     /// </summary>
     public IEnumerable<string> this[string _name]
     {
@@ -35,7 +34,7 @@ namespace BLCommon
       {
         if (mSwitches.TryGetValue(_name.ToLowerInvariant(), out List<string> values))
         {
-          return values.Count == 0 ? new[] { string.Empty } : values.ToArray();
+          return values.ToArray();
         }
 
         return Enumerable.Empty<string>();

@@ -15,8 +15,12 @@ namespace BLCommon
     /// <summary>
     /// Explorer replaces %1 by the folder the menu was opened on.
     /// </summary>
-    internal const string ContextMenuCommandFormat = "\"{0}\" -scan \"%1\"";
-    internal const string UninstallCommandFormat = "\"{0}\" -uninstall";
+    private const string mContextMenuCommandFormat = "\"{0}\" -scan \"%1\"";
+
+    /// <summary>
+    /// The uninstall switch counts only with a value.
+    /// </summary>
+    private const string mUninstallCommandFormat = "\"{0}\" -uninstall true";
 
     private readonly string mPublisherFolder;
     private readonly string mProductName;
@@ -39,7 +43,7 @@ namespace BLCommon
         key.SetValue("DisplayName", mProductName);
         key.SetValue("Publisher", Path.GetFileName(mPublisherFolder?.TrimEnd('\\', '/')) ?? string.Empty);
         key.SetValue("DisplayIcon", ExecutablePath);
-        key.SetValue("UninstallString", string.Format(UninstallCommandFormat, ExecutablePath));
+        key.SetValue("UninstallString", string.Format(mUninstallCommandFormat, ExecutablePath));
       }
     }
 
@@ -52,7 +56,7 @@ namespace BLCommon
 
         using (RegistryKey command = key.CreateSubKey("command"))
         {
-          command.SetValue(string.Empty, string.Format(ContextMenuCommandFormat, ExecutablePath));
+          command.SetValue(string.Empty, string.Format(mContextMenuCommandFormat, ExecutablePath));
         }
       }
     }

@@ -6,6 +6,5 @@ namespace BLCommon
   public enum ErorrWarning
   {
     SERVERLESS,
-    UNSUPPORTED_FILE,
   }
 }

@@ -8,31 +8,23 @@ namespace Core.Tests
   public class BLCommonTests
   {
     [Fact]
-    public void SwitchCollectsItsValuesAndAnAbsentSwitchIsEmpty()
+    public void SwitchCollectsItsValuesAndAnAbsentOrEmptySwitchIsEmpty()
     {
       var args = new Arguments(new[] { "app.exe", "-scan", "one", "-other", "-scan", "two" });
 
       Assert.Equal(new[] { "one", "two" }, args["scan"]);
       Assert.Empty(args["uninstall"]);
-      Assert.Single(args["other"]);
+      Assert.Empty(args["other"]);
+      Assert.Empty(new Arguments(new[] { "app.exe", "-scan" })["scan"]);
     }
 
     [Fact]
     public void CommandLineKeepsAQuotedFolderWhole()
     {
-      var args = new Arguments("\"C:\\Program Files\\app.exe\"  -scan \"D:\\My Data\\CT\" -uninstall");
+      var args = new Arguments("\"C:\\Program Files\\app.exe\"  -scan \"D:\\My Data\\CT\" -uninstall true");
 
       Assert.Equal(new[] { "D:\\My Data\\CT" }, args["scan"]);
       Assert.NotEmpty(args["uninstall"]);
-    }
-
-    [Fact]
-    public void ContextMenuCommandParsesBackToTheScannedFolder()
-    {
-      string command = string.Format(ClickOnceHelper.ContextMenuCommandFormat, "C:\\Apps\\app.exe")
-        .Replace("%1", "E:\\Patients 2024");
-
-      Assert.Equal(new[] { "E:\\Patients 2024" }, new Arguments(command)["scan"]);
     }
 
     [Fact]

@@ -55,21 +55,15 @@ namespace Core.Tests
     }
 
     [Fact]
-    public void OtherFilesAreSkippedAndAnUnsupportedSyntaxWarns()
+    public void OtherFilesAndUnsupportedSyntaxesAreSkipped()
     {
       string folder = TestSetup.NewFolder();
       File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a DICOM file");
       TestDicom.Write(Path.Combine(folder, "big.dcm"),
         TestDicom.Common(TestDicom.CT, "1.9", "BE1", "BIG^ENDIAN", "CT"), "1.2.840.10008.1.2.2");
-      var setup = new TestSetup(folder);
-      var framework = new DataFramework(setup, new List<string>(), null);
-      var warnings = new List<ErorrWarning>();
-      framework.LoadingInformations.WarningAdded += (sender, e) => warnings.Add(e.Value);
-      framework.InitializeFoldersSetup();
 
-      TestSetup.Scan(framework);
+      DataFramework framework = TestSetup.Populated(new TestSetup(folder));
 
-      Assert.Equal(new[] { ErorrWarning.UNSUPPORTED_FILE }, warnings);
       Assert.Equal(0, framework.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).Count());
     }
 

@@ -129,7 +129,8 @@ namespace Core.Tests
     public void AClientTakesTheFoldersItsServerShares()
     {
       string database_folder = TestSetup.NewFolder();
-      var server = new DataFramework(new TestSetup("/data/ct", "/data/plans"), new List<string>(), null);
+      var server_setup = new TestSetup("/data/ct", "/data/plans");
+      var server = new DataFramework(server_setup, new List<string>(), null);
       server.UseDatabase(database_folder);
       server.FoldersBL.SynchronizeConfigurations(true);
 
@@ -141,6 +142,11 @@ namespace Core.Tests
       Assert.Equal(server.SetupBL.GetFoldersToWatch().PathList, client.SetupBL.GetFoldersToWatch().PathList);
       Assert.Equal(2, client_setup.Folders.Count);
       Assert.All(client_setup.Folders, folder => Assert.Equal(1, folder.LockedState));
+
+      // A folder removed from the server's setup is no longer shared.
+      server_setup.Folders.RemoveAt(0);
+      server.FoldersBL.SynchronizeConfigurations(false);
+      Assert.Equal(new[] { server_setup.Folders[0].Path }, server.SetupBL.GetFoldersToWatch().PathList);
     }
   }
 }

@@ -130,7 +130,7 @@ namespace Core.Tests
       var elements = Common(CT, _series_uid + "." + _index, _patient_id, _name, "CT", _date);
       elements.Add(E(DicomDataSet.SeriesInstanceUID, "UI", _series_uid));
       elements.Add(E(DicomDataSet.SeriesNumber, "IS", "2"));
-      elements.Add(E(DicomDataSet.ImagePositionPatient, "DS", "-10\\-10\\" + (_index * 2.5).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+      elements.Add(E(DicomDataSet.ImagePositionPatient, "DS", "-9.5\\-9.5\\" + (_index * 2.5).ToString(System.Globalization.CultureInfo.InvariantCulture)));
       elements.Add(E(DicomDataSet.PixelSpacing, "DS", "1\\1"));
       elements.Add(E(DicomDataSet.Rows, "US", (ushort)20));
       elements.Add(E(DicomDataSet.Columns, "US", (ushort)20));

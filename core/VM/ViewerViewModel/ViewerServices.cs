@@ -72,14 +72,14 @@ namespace VM.ViewerViewModel
     }
 
     /// <summary>
-    /// The patient point at the centre of the slice.
+    /// The patient point at the centre of the slice; Image Position (Patient) is the centre of the first pixel.
     /// </summary>
     private (double X, double Y) Centre
     {
       get
       {
         Image image = mView.CurrentImage;
-        return image == null ? (0, 0) : (image.Position[0] + image.Columns * image.PixelSpacing[1] / 2, image.Position[1] + image.Rows * image.PixelSpacing[0] / 2);
+        return image == null ? (0, 0) : (image.Position[0] + (image.Columns - 1) * image.PixelSpacing[1] / 2, image.Position[1] + (image.Rows - 1) * image.PixelSpacing[0] / 2);
       }
     }
 
