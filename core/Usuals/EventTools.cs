@@ -39,18 +39,30 @@ namespace Usuals
 
     #endregion
 
+    #region Members
+
+    /// <summary>
+    /// The UI thread's context: the last one a handler was wrapped on (worker threads have none).
+    /// </summary>
+    private static SynchronizationContext mUIContext;
+
+    #endregion
+
     #region Public methods
 
     /// <summary>
-    /// Wraps the handler so that it runs on the synchronization context current at wrapping time.
-    /// Raised on that context, or wrapped where there was none, the handler is called directly.
+    /// Wraps the handler so that it runs on the synchronization context current at wrapping time,
+    /// or, wrapped where there was none, on the UI thread's context once one is known. Raised on
+    /// that context, or while none is known, the handler is called directly.
     /// </summary>
     public static EventHandler<T> EventHandlerDispatched<T>(EventHandler<T> _handler)
     {
-      SynchronizationContext context = SynchronizationContext.Current;
+      SynchronizationContext captured = SynchronizationContext.Current;
+      mUIContext = captured ?? mUIContext;
 
       return (sender, e) =>
       {
+        SynchronizationContext context = captured ?? mUIContext;
         if (context == null || context == SynchronizationContext.Current)
         {
           _handler(sender, e);

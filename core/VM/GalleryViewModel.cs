@@ -135,7 +135,7 @@ namespace VM
 
     public void DisplayNoDatabase()
     {
-      InformationContainer.AddInformation(new InformationNoDatabase_VM());
+      InformationContainer.AddInformation(new InformationNoDatabase_VM { Text = "The program runs without its database." });
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Core.Tests
 {
+  [Collection("Dispatching")]
   public class GalleryTests
   {
     /// <summary>

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Core.Tests
 {
+  [Collection("Dispatching")]
   public class UsualsTests
   {
     private enum State { First, Second, Third }
@@ -24,25 +25,31 @@ namespace Core.Tests
     }
 
     [Fact]
-    public void DispatchedHandlerRunsOnTheCapturedContext()
+    public void DispatchedHandlersRunOnTheUIContextWhereverTheyWereWrapped()
     {
       var context = new QueueContext();
       SynchronizationContext previous = SynchronizationContext.Current;
       SynchronizationContext.SetSynchronizationContext(context);
       try
       {
-        int handler_thread = -1;
-        EventHandler<EventArgs> handler = EventTools.EventHandlerDispatched<EventArgs>(
-          (sender, e) => handler_thread = Environment.CurrentManagedThreadId);
+        var handler_threads = new ConcurrentQueue<int>();
+        EventHandler<EventArgs> record = (sender, e) => handler_threads.Enqueue(Environment.CurrentManagedThreadId);
+        EventHandler<EventArgs> wrapped_here = EventTools.EventHandlerDispatched(record);
 
-        var other = new Thread(() => handler(this, EventArgs.Empty));
-        other.Start();
-        other.Join();
-        Assert.Equal(-1, handler_thread);
+        var worker = new Thread(() =>
+        {
+          wrapped_here(this, EventArgs.Empty);
+          EventTools.EventHandlerDispatched(record)(this, EventArgs.Empty);
+        });
+        worker.Start();
+        worker.Join();
+        Assert.Empty(handler_threads);
 
-        Assert.True(context.Posted.TryTake(out Action posted, 1000));
-        posted();
-        Assert.Equal(Environment.CurrentManagedThreadId, handler_thread);
+        Assert.True(context.Posted.TryTake(out Action first, 1000));
+        Assert.True(context.Posted.TryTake(out Action second, 1000));
+        first();
+        second();
+        Assert.Equal(new[] { Environment.CurrentManagedThreadId, Environment.CurrentManagedThreadId }, handler_threads);
       }
       finally
       {
