@@ -21,21 +21,21 @@ namespace BL
   {
     #region Constants
 
-    private const string InMemory = "Data Source=:memory:";
+    private const string mInMemory = "Data Source=:memory:";
 
-    private const string PlanClass = "1.2.840.10008.5.1.4.1.1.481.5";
-    private const string DoseClass = "1.2.840.10008.5.1.4.1.1.481.2";
-    private const string StructureSetClass = "1.2.840.10008.5.1.4.1.1.481.3";
-    private const string RTImageClass = "1.2.840.10008.5.1.4.1.1.481.1";
+    private const string mPlanClass = "1.2.840.10008.5.1.4.1.1.481.5";
+    private const string mDoseClass = "1.2.840.10008.5.1.4.1.1.481.2";
+    private const string mStructureSetClass = "1.2.840.10008.5.1.4.1.1.481.3";
+    private const string mRTImageClass = "1.2.840.10008.5.1.4.1.1.481.1";
     private static readonly string[] mImageModalities = { "CT", "MR", "PT" };
 
-    private const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+    private const string mDateFormat = "yyyy-MM-dd HH:mm:ss";
 
     /// <summary>
     /// Patients, their objects (each with its kind, its UID, the UID it refers to, and the file
     /// it was read from), and the shared folder configuration.
     /// </summary>
-    private const string Schema = @"
+    private const string mSchema = @"
 CREATE TABLE IF NOT EXISTS Patient (DbID INTEGER PRIMARY KEY, PatientID TEXT NOT NULL UNIQUE, Name TEXT, DisplayDateTime TEXT);
 CREATE TABLE IF NOT EXISTS Object (DbID INTEGER PRIMARY KEY, PatientDbID INTEGER NOT NULL, Kind TEXT NOT NULL, UID TEXT NOT NULL UNIQUE,
   ParentUID TEXT, Label TEXT, Name TEXT, Number INTEGER, FrameOfReferenceUID TEXT, Path TEXT);
@@ -52,14 +52,14 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
 
     public DatabaseBL()
     {
-      Open(InMemory);
+      Open(mInMemory);
     }
 
     public event EventHandler<EventTools.AddedEventArgs<IPatientDMA>> PatientAdded;
 
     #region Connection
 
-    private const string DropTables = "DROP TABLE IF EXISTS Patient; DROP TABLE IF EXISTS Object; DROP TABLE IF EXISTS Folder;";
+    private const string mDropTables = "DROP TABLE IF EXISTS Patient; DROP TABLE IF EXISTS Object; DROP TABLE IF EXISTS Folder;";
 
     /// <summary>
     /// Replaces the connection by one to the given database, creating its tables, emptied first
@@ -74,7 +74,7 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
       {
         mConnection?.Dispose();
         mConnection = connection;
-        Execute((_empty ? DropTables : string.Empty) + Schema);
+        Execute((_empty ? mDropTables : string.Empty) + mSchema);
       }
     }
 
@@ -85,10 +85,10 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
     {
       lock (mLock)
       {
-        Execute(DropTables);
+        Execute(mDropTables);
       }
 
-      Open(InMemory);
+      Open(mInMemory);
     }
 
     #endregion
@@ -102,7 +102,7 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
     {
       string sop_class = _data_set.GetString(DicomDataSet.SOPClassUID);
       string modality = _data_set.GetString(DicomDataSet.Modality);
-      if (sop_class != PlanClass && sop_class != DoseClass && sop_class != StructureSetClass && sop_class != RTImageClass
+      if (sop_class != mPlanClass && sop_class != mDoseClass && sop_class != mStructureSetClass && sop_class != mRTImageClass
         && !mImageModalities.Contains(modality))
       {
         return;
@@ -117,7 +117,7 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
 
         switch (sop_class)
         {
-          case PlanClass:
+          case mPlanClass:
             var plan = new Plan(_data_set);
             AddObject(patient_id, "Plan", plan.SOPInstanceUID, plan.ReferencedStructureSetUID, plan.Label, plan.Name, null, plan.FrameOfReference.UID, _path);
             // Beams and application setups are listed under their plan.
@@ -130,15 +130,15 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
               AddObject(patient_id, "ApplicationSetup", plan.SOPInstanceUID + "/A" + i, plan.SOPInstanceUID, null, plan.ApplicationSetups[i].Name, i, null, null);
             }
             break;
-          case DoseClass:
+          case mDoseClass:
             var dose = new Dose(_data_set);
             AddObject(patient_id, "Dose", dose.SOPInstanceUID, dose.ReferencedPlanUID, dose.Units, null, null, dose.FrameOfReference.UID, _path);
             break;
-          case StructureSetClass:
+          case mStructureSetClass:
             var structure_set = new StructureSet(_data_set);
             AddObject(patient_id, "StructureSet", structure_set.SOPInstanceUID, structure_set.ReferencedSeriesUID, null, null, null, structure_set.FrameOfReference.UID, _path);
             break;
-          case RTImageClass:
+          case mRTImageClass:
             var rt_image = new RTImage(_data_set);
             AddObject(patient_id, "RTImage", rt_image.SOPInstanceUID, null, rt_image.Label, null, null, null, _path);
             break;
@@ -160,7 +160,7 @@ CREATE TABLE IF NOT EXISTS Folder (DbID INTEGER PRIMARY KEY, Name TEXT, Path TEX
     private long AddPatient(Patient _patient, ref PatientDMA _added)
     {
       object id = Scalar("SELECT DbID FROM Patient WHERE PatientID = @id", ("@id", _patient.ID));
-      string date = _patient.DisplayDateTime?.ToString(DateFormat, CultureInfo.InvariantCulture);
+      string date = _patient.DisplayDateTime?.ToString(mDateFormat, CultureInfo.InvariantCulture);
 
       if (id == null)
       {
@@ -194,7 +194,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
 
       lock (mLock)
       {
-        return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Patient" + where, parameters));
+        return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Patient" + where, parameters.ToArray()));
       }
     }
 
@@ -215,7 +215,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
             DbID = reader.GetInt64(0),
             ID = reader.GetString(1),
             Name = reader.IsDBNull(2) ? string.Empty : reader.GetString(2),
-            DisplayDateTime = reader.IsDBNull(3) ? (DateTime?)null : DateTime.ParseExact(reader.GetString(3), DateFormat, CultureInfo.InvariantCulture),
+            DisplayDateTime = reader.IsDBNull(3) ? (DateTime?)null : DateTime.ParseExact(reader.GetString(3), mDateFormat, CultureInfo.InvariantCulture),
           }, parameters.ToArray());
       }
     }
@@ -256,7 +256,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
 
     #region Objects
 
-    private const string ObjectColumns = "SELECT DbID, PatientDbID, Kind, UID, ParentUID, Label, Name, Number, FrameOfReferenceUID, Path FROM Object";
+    private const string mObjectColumns = "SELECT DbID, PatientDbID, Kind, UID, ParentUID, Label, Name, Number, FrameOfReferenceUID, Path FROM Object";
 
     private static ObjectRecord ReadObject(SqliteDataReader _reader)
     {
@@ -279,7 +279,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
     {
       lock (mLock)
       {
-        return Query(ObjectColumns + " WHERE DbID = @id", ReadObject, ("@id", _db_id)).FirstOrDefault();
+        return Query(mObjectColumns + " WHERE DbID = @id", ReadObject, ("@id", _db_id)).FirstOrDefault();
       }
     }
 
@@ -287,7 +287,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
     {
       lock (mLock)
       {
-        return Query(ObjectColumns + " WHERE PatientDbID = @patient ORDER BY DbID", ReadObject, ("@patient", _patient_id));
+        return Query(mObjectColumns + " WHERE PatientDbID = @patient ORDER BY DbID", ReadObject, ("@patient", _patient_id));
       }
     }
 
@@ -323,7 +323,7 @@ VALUES (@patient, @kind, @uid, @parent, @label, @name, @number, @frame, @path)",
           Execute(@"INSERT INTO Folder (Name, Path, LockedState, LockedSince) VALUES (@name, @path, @state, @since)
 ON CONFLICT(Path) DO UPDATE SET LockedState = @state, LockedSince = @since",
             ("@name", folder.Name), ("@path", folder.Path), ("@state", folder.LockedState),
-            ("@since", folder.LockedSince?.ToString(DateFormat, CultureInfo.InvariantCulture)));
+            ("@since", folder.LockedSince?.ToString(mDateFormat, CultureInfo.InvariantCulture)));
         }
       }
     }
@@ -337,7 +337,7 @@ ON CONFLICT(Path) DO UPDATE SET LockedState = @state, LockedSince = @since",
           Name = reader.IsDBNull(0) ? null : reader.GetString(0),
           Path = reader.GetString(1),
           LockedState = reader.IsDBNull(2) ? 0 : reader.GetInt32(2),
-          LockedSince = reader.IsDBNull(3) ? (DateTime?)null : DateTime.ParseExact(reader.GetString(3), DateFormat, CultureInfo.InvariantCulture),
+          LockedSince = reader.IsDBNull(3) ? (DateTime?)null : DateTime.ParseExact(reader.GetString(3), mDateFormat, CultureInfo.InvariantCulture),
         });
       }
     }
@@ -368,12 +368,7 @@ ON CONFLICT(Path) DO UPDATE SET LockedState = @state, LockedSince = @since",
 
     private object Scalar(string _sql, params (string, object)[] _parameters)
     {
-      return Scalar(_sql, _parameters.ToList());
-    }
-
-    private object Scalar(string _sql, List<(string, object)> _parameters)
-    {
-      using (SqliteCommand command = Command(_sql, _parameters.ToArray()))
+      using (SqliteCommand command = Command(_sql, _parameters))
       {
         object value = command.ExecuteScalar();
         return value == DBNull.Value ? null : value;

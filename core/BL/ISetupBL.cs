@@ -25,19 +25,9 @@ namespace BL
     /// </summary>
     bool IsPredefinedFolderToWatch();
 
-    IFolders GetFoldersToWatch();
-
-    void SetPredefinedFoldersToWatch(IEnumerable<string> _folders);
-
     bool IsDatabaseDisabled();
 
-    bool DbConnectionStringDefined();
-
     bool GetIsServer();
-
-    bool GetDoNotShowDbProblemWindow();
-
-    void SetDoNotShowDbProblemWindow(bool _do_not_show);
 
     void SetDoseDrawing(int _dose_drawing);
 

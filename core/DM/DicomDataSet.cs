@@ -58,11 +58,10 @@ namespace DM
     public const uint ReferencedSOPInstanceUID = 0x00081155;
     public const uint PixelData = 0x7FE00010;
 
-    private const uint TransferSyntaxUID = 0x00020010;
-    private const uint Item = 0xFFFEE000;
-    private const uint ItemDelimitation = 0xFFFEE00D;
-    private const uint SequenceDelimitation = 0xFFFEE0DD;
-    private const uint UndefinedLength = 0xFFFFFFFF;
+    private const uint mTransferSyntaxUID = 0x00020010;
+    private const uint mItemDelimitation = 0xFFFEE00D;
+    private const uint mSequenceDelimitation = 0xFFFEE0DD;
+    private const uint mUndefinedLength = 0xFFFFFFFF;
 
     public const string ExplicitVRLittleEndian = "1.2.840.10008.1.2.1";
     public const string ImplicitVRLittleEndian = "1.2.840.10008.1.2";
@@ -112,7 +111,7 @@ namespace DM
         position = meta.ReadElement(data, position, true);
       }
 
-      string syntax = meta.GetString(TransferSyntaxUID);
+      string syntax = meta.GetString(mTransferSyntaxUID);
       if (syntax != ExplicitVRLittleEndian && syntax != ImplicitVRLittleEndian)
       {
         throw new NotSupportedException("Transfer syntax " + syntax + " is not supported: " + _path);
@@ -128,7 +127,7 @@ namespace DM
       while (_position + 8 <= _end)
       {
         uint tag = ReadTag(_data, _position);
-        if (tag == ItemDelimitation)
+        if (tag == mItemDelimitation)
         {
           return _position + 8;
         }
@@ -167,7 +166,7 @@ namespace DM
         // An element of undefined length in implicit VR is a sequence.
         if (!mImplicitVRs.TryGetValue(tag, out vr))
         {
-          vr = length == UndefinedLength ? "SQ" : "UN";
+          vr = length == mUndefinedLength ? "SQ" : "UN";
         }
       }
 
@@ -177,7 +176,7 @@ namespace DM
         return ReadSequence(tag, _data, _position, length, _explicit);
       }
 
-      if (length == UndefinedLength)
+      if (length == mUndefinedLength)
       {
         throw new NotSupportedException("Encapsulated values are not supported");
       }
@@ -192,25 +191,25 @@ namespace DM
     {
       var items = new List<DicomDataSet>();
       mSequences[_tag] = items;
-      int end = _length == UndefinedLength ? _data.Length : _position + (int)_length;
+      int end = _length == mUndefinedLength ? _data.Length : _position + (int)_length;
 
       while (_position + 8 <= end)
       {
         uint tag = ReadTag(_data, _position);
         uint item_length = BitConverter.ToUInt32(_data, _position + 4);
         _position += 8;
-        if (tag == SequenceDelimitation)
+        if (tag == mSequenceDelimitation)
         {
           break;
         }
 
         var item = new DicomDataSet();
         items.Add(item);
-        int item_end = item_length == UndefinedLength ? end : _position + (int)item_length;
+        int item_end = item_length == mUndefinedLength ? end : _position + (int)item_length;
         _position = item.ReadElements(_data, _position, item_end, _explicit);
       }
 
-      return _length == UndefinedLength ? _position : end;
+      return _length == mUndefinedLength ? _position : end;
     }
 
     private static uint ReadTag(byte[] _data, int _position)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -10,10 +9,9 @@ namespace DataVirtualization
   /// A virtualizing list that fetches the count and the pages off the calling thread, and tells
   /// of the change on the synchronization context it was built on.
   /// </summary>
-  public class AsyncVirtualizingCollection<T> : VirtualizingCollection<T>, INotifyCollectionChanged, INotifyPropertyChanged where T : class
+  public class AsyncVirtualizingCollection<T> : VirtualizingCollection<T>, INotifyCollectionChanged where T : class
   {
     private readonly SynchronizationContext mSynchronizationContext = SynchronizationContext.Current;
-    private bool mIsLoading;
 
     public AsyncVirtualizingCollection(IItemsProvider<T> _items_provider, int _page_size, int _page_timeout)
       : base(_items_provider, _page_size, _page_timeout)
@@ -21,18 +19,6 @@ namespace DataVirtualization
     }
 
     public event NotifyCollectionChangedEventHandler CollectionChanged;
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    public bool IsLoading
-    {
-      get { return mIsLoading; }
-      private set
-      {
-        mIsLoading = value;
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLoading)));
-      }
-    }
 
     public override void Refresh()
     {
@@ -42,14 +28,12 @@ namespace DataVirtualization
 
     protected override void LoadCount()
     {
-      IsLoading = true;
       Task.Run(() =>
       {
         int count = ItemsProvider.FetchCount();
         Post(() =>
         {
           Count = count;
-          IsLoading = false;
           CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         });
       });
@@ -57,14 +41,12 @@ namespace DataVirtualization
 
     protected override void LoadPage(int _page)
     {
-      IsLoading = true;
       Task.Run(() =>
       {
         IList<T> items = FetchPage(_page);
         Post(() =>
         {
           PopulatePage(_page, items);
-          IsLoading = false;
           CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         });
       });

@@ -63,15 +63,6 @@ namespace DataVirtualization
         int offset = _index % PageSize;
 
         RequestPage(page);
-        // The neighbouring page is fetched ahead when the item lies in its half.
-        if (offset > PageSize / 2 && page < Count / PageSize)
-        {
-          RequestPage(page + 1);
-        }
-        if (offset < PageSize / 2 && page > 0)
-        {
-          RequestPage(page - 1);
-        }
         CleanUpPages();
 
         lock (mPages)

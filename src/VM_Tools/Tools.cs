@@ -43,17 +43,29 @@ namespace VM_Tools
     {
         public abstract string Name { get; }
 
-        public virtual void MouseEnter(object _sender, MouseEventArgs _e) { }
+        public virtual void MouseEnter(object _sender, MouseEventArgs _e)
+        {
+        }
 
-        public virtual void MouseLeave(object _sender, MouseEventArgs _e) { }
+        public virtual void MouseLeave(object _sender, MouseEventArgs _e)
+        {
+        }
 
-        public virtual void MouseMove(object _sender, MouseEventArgs _e) { }
+        public virtual void MouseMove(object _sender, MouseEventArgs _e)
+        {
+        }
 
-        public virtual void MouseLeftButtonDown(object _sender, MouseButtonEventArgs _e) { }
+        public virtual void MouseLeftButtonDown(object _sender, MouseButtonEventArgs _e)
+        {
+        }
 
-        public virtual void MouseUp(object _sender, MouseButtonEventArgs _e) { }
+        public virtual void MouseUp(object _sender, MouseButtonEventArgs _e)
+        {
+        }
 
-        public virtual void MouseWheel(object _sender, MouseWheelEventArgs _e) { }
+        public virtual void MouseWheel(object _sender, MouseWheelEventArgs _e)
+        {
+        }
 
         protected static Point Position(object _sender, MouseEventArgs _e)
         {
@@ -79,7 +91,10 @@ namespace VM_Tools
             mFormat = _format ?? "{0}";
         }
 
-        public override string Name => "Dose";
+        public override string Name
+        {
+            get { return "Dose"; }
+        }
 
         public string TooltipText { get; private set; }
 
@@ -111,9 +126,15 @@ namespace VM_Tools
             mElementManager = _element_manager;
         }
 
-        public override string Name => "Highlight";
+        public override string Name
+        {
+            get { return "Highlight"; }
+        }
 
-        public string TooltipText => mHovered?.Name;
+        public string TooltipText
+        {
+            get { return mHovered?.Name; }
+        }
 
         public override void MouseMove(object _sender, MouseEventArgs _e)
         {
@@ -154,7 +175,10 @@ namespace VM_Tools
             mWindow = _window;
         }
 
-        public override string Name => "Window/level";
+        public override string Name
+        {
+            get { return "Window/level"; }
+        }
 
         public override void MouseLeftButtonDown(object _sender, MouseButtonEventArgs _e)
         {
@@ -195,7 +219,10 @@ namespace VM_Tools
             mToolTip = _tool_tip;
         }
 
-        public override string Name => "Tooltip";
+        public override string Name
+        {
+            get { return "Tooltip"; }
+        }
 
         public override void MouseMove(object _sender, MouseEventArgs _e)
         {
@@ -286,17 +313,53 @@ namespace VM_Tools
             mSelectedTool = null;
         }
 
-        public void MouseEnter(object _sender, MouseEventArgs _e) { foreach (ITool tool in Tools) tool.MouseEnter(_sender, _e); }
+        public void MouseEnter(object _sender, MouseEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseEnter(_sender, _e);
+            }
+        }
 
-        public void MouseLeave(object _sender, MouseEventArgs _e) { foreach (ITool tool in Tools) tool.MouseLeave(_sender, _e); }
+        public void MouseLeave(object _sender, MouseEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseLeave(_sender, _e);
+            }
+        }
 
-        public void MouseMove(object _sender, MouseEventArgs _e) { foreach (ITool tool in Tools) tool.MouseMove(_sender, _e); }
+        public void MouseMove(object _sender, MouseEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseMove(_sender, _e);
+            }
+        }
 
-        public void MouseLeftButtonDown(object _sender, MouseButtonEventArgs _e) { foreach (ITool tool in Tools) tool.MouseLeftButtonDown(_sender, _e); }
+        public void MouseLeftButtonDown(object _sender, MouseButtonEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseLeftButtonDown(_sender, _e);
+            }
+        }
 
-        public void MouseUp(object _sender, MouseButtonEventArgs _e) { foreach (ITool tool in Tools) tool.MouseUp(_sender, _e); }
+        public void MouseUp(object _sender, MouseButtonEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseUp(_sender, _e);
+            }
+        }
 
-        public void MouseWheel(object _sender, MouseWheelEventArgs _e) { foreach (ITool tool in Tools) tool.MouseWheel(_sender, _e); }
+        public void MouseWheel(object _sender, MouseWheelEventArgs _e)
+        {
+            foreach (ITool tool in Tools)
+            {
+                tool.MouseWheel(_sender, _e);
+            }
+        }
     }
 
     /// <summary>
@@ -323,7 +386,10 @@ namespace VM_Tools
 
         public int ToolPriority { get; }
 
-        public string Name => DataObject.Name;
+        public string Name
+        {
+            get { return DataObject.Name; }
+        }
     }
 
     /// <summary>
@@ -344,7 +410,10 @@ namespace VM_Tools
 
         public void AddTools(IList<ITool> _tools, IToolsManager _manager)
         {
-            foreach (ITool tool in _tools) Tool_VMList.Add(new Tool_VM(tool, 1));
+            foreach (ITool tool in _tools)
+            {
+                Tool_VMList.Add(new Tool_VM(tool, 1));
+            }
         }
 
         public void ClearTools()

@@ -18,7 +18,7 @@ namespace Core.Tests
     [Fact]
     public void OpeningAPlanCountsItsLiveObjects()
     {
-      var framework = OpeningTests.PopulatedFramework(out long patient, out _);
+      var framework = OpeningTests.PopulatedFramework(out long patient);
       GC.Collect();
       GC.WaitForPendingFinalizers();
       int plans = Plan.InstanceCount;

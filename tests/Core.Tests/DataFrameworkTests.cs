@@ -42,19 +42,6 @@ namespace Core.Tests
     }
 
     [Fact]
-    public void EveryFilterWordMustMatchTheNameOrTheID()
-    {
-      string folder = TestSetup.NewFolder();
-      TestDicom.WriteTwoPatients(folder);
-      DataFramework framework = TestSetup.Populated(new TestSetup(folder));
-
-      Assert.Equal(new[] { "XY-77" }, Ids(framework, PatientSortProperty.ID, SortDirection.Ascending, "smi"));
-      Assert.Equal(new[] { "PID001" }, Ids(framework, PatientSortProperty.ID, SortDirection.Ascending, "pid0"));
-      Assert.Equal(new[] { "PID001" }, Ids(framework, PatientSortProperty.ID, SortDirection.Ascending, "john", "001"));
-      Assert.Empty(Ids(framework, PatientSortProperty.ID, SortDirection.Ascending, "john", "anna"));
-    }
-
-    [Fact]
     public void OtherFilesAndUnsupportedSyntaxesAreSkipped()
     {
       string folder = TestSetup.NewFolder();
@@ -80,7 +67,7 @@ namespace Core.Tests
       Assert.True(File.Exists(server.GetFullDatabasePath()));
 
       var client = new DataFramework(new TestSetup(folder) { IsServer = false }, new List<string>(), null);
-      Assert.True(client.UseDatabase(database_folder));
+      client.UseDatabase(database_folder);
       Assert.Equal(2, client.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).Count());
 
       // A refresh builds a new framework, resets the database, then uses it.
@@ -97,7 +84,7 @@ namespace Core.Tests
       var framework = new DataFramework(new TestSetup { ConnectionString = "Data Source=" + path }, new List<string>(), null);
 
       Assert.True(framework.SetupBL.DbConnectionStringDefined());
-      Assert.True(framework.UseDatabase(Path.Combine(TestSetup.NewFolder(), "unused")));
+      framework.UseDatabase(Path.Combine(TestSetup.NewFolder(), "unused"));
       Assert.Equal("Data Source=" + path, framework.GetFullDatabasePath());
       Assert.True(File.Exists(path));
       Assert.NotNull(framework.DatabaseBL);

@@ -56,7 +56,7 @@ namespace Core.Tests
     [Fact]
     public void TheGalleryListsAndFiltersThePatients()
     {
-      DataFramework framework = OpeningTests.PopulatedFramework(out _, out _);
+      DataFramework framework = OpeningTests.PopulatedFramework(out _);
       GalleryViewModel gallery = Gallery(framework);
 
       Assert.Equal(new[] { "PID001", "XY-77" }, gallery.PatientList.Select(p => p.ID).OrderBy(id => id));
@@ -67,7 +67,8 @@ namespace Core.Tests
 
       var changes = 0;
       gallery.VisibilityManager.FilterTextChanged += (sender, e) => changes++;
-      Assert.True(gallery.VisibilityManager.SetFilterText("  anna "));
+      // Every word must occur in the name or the ID: "h" is in both names, "xy" only in XY-77's ID.
+      Assert.True(gallery.VisibilityManager.SetFilterText("  h xy "));
       Assert.Equal(1, changes);
       Assert.Equal(new[] { "XY-77" }, VirtualList(framework, gallery, VM.PatientSortRule.Alphabetic, VM.SortDirection.Ascending).Select(p => p.ID));
       Assert.Equal(new[] { "XY-77" }, gallery.PatientList.Where(gallery.VisibilityManager.PatientFilter).Select(p => p.ID));
@@ -77,7 +78,7 @@ namespace Core.Tests
     [Fact]
     public void SelectionTogglesSelectsAllAndClears()
     {
-      DataFramework framework = OpeningTests.PopulatedFramework(out long patient, out _);
+      DataFramework framework = OpeningTests.PopulatedFramework(out long patient);
       GalleryViewModel gallery = Gallery(framework);
       PatientVM shown = VirtualList(framework, gallery, VM.PatientSortRule.ID, VM.SortDirection.Ascending)[0];
       ISelectionManager selection = gallery.SelectionManager;
@@ -116,7 +117,7 @@ namespace Core.Tests
     [Fact]
     public void ExportCopiesTheSelectionIntoTheChosenFolder()
     {
-      DataFramework framework = OpeningTests.PopulatedFramework(out long patient, out _);
+      DataFramework framework = OpeningTests.PopulatedFramework(out long patient);
       GalleryViewModel gallery = Gallery(framework);
       long series = framework.ObjectQueries.GetPatientObjects(patient).First(o => o.Kind == "Series").DbID;
       gallery.SelectionManager.SelectionToggle(new SelectionItem(series, NodeType.Series, patient));

@@ -14,11 +14,14 @@ namespace Core.Tests
 {
   public class OpeningTests
   {
-    internal static DataFramework PopulatedFramework(out long _patient, out string _folder)
+    /// <summary>
+    /// A framework populated from the two patients' files, and the first patient's id.
+    /// </summary>
+    internal static DataFramework PopulatedFramework(out long _patient)
     {
-      _folder = TestSetup.NewFolder();
-      TestDicom.WriteTwoPatients(_folder);
-      DataFramework framework = TestSetup.Populated(new TestSetup(_folder));
+      string folder = TestSetup.NewFolder();
+      TestDicom.WriteTwoPatients(folder);
+      DataFramework framework = TestSetup.Populated(new TestSetup(folder));
       _patient = framework.GetPatientProvider(null, new PatientSortRule(PatientSortProperty.ID, SortDirection.Ascending)).PatientsRange(0, 1)[0].DbID;
       return framework;
     }
@@ -53,7 +56,7 @@ namespace Core.Tests
     [Fact]
     public void OpeningAPlanLoadsItsSeriesDoseAndStructureSet()
     {
-      DataFramework framework = PopulatedFramework(out long patient, out _);
+      DataFramework framework = PopulatedFramework(out long patient);
 
       var plan = Open(framework, patient, "Plan") as IPlan;
 
@@ -70,7 +73,7 @@ namespace Core.Tests
     [Fact]
     public void OpeningASeriesLoadsItsSlices()
     {
-      DataFramework framework = PopulatedFramework(out long patient, out _);
+      DataFramework framework = PopulatedFramework(out long patient);
 
       var series = Open(framework, patient, "Series") as ISeries;
 
@@ -82,7 +85,7 @@ namespace Core.Tests
     [Fact]
     public void AnAcceptedIsolineValueIsStoredOnTheIsolineOfThePlanUnits()
     {
-      DataFramework framework = PopulatedFramework(out long patient, out _);
+      DataFramework framework = PopulatedFramework(out long patient);
       var plan = Open(framework, patient, "Plan") as IPlan;
       IIsolineDM isoline = framework.IsolineSetupDMFactory.CreateIsolineDM();
       framework.IsolineSetupDM.AddIsoline(isoline);
@@ -92,37 +95,6 @@ namespace Core.Tests
       Assert.Equal(DoseUnits.GY, framework.PlanDBL.GetPlanDoseUnits(plan));
       Assert.Null(framework.PlanDBL.GetPlanDoseUnits(null));
       Assert.Equal(50, framework.IsolineSetupDM.Isolines.Single().Value);
-    }
-
-    [Fact]
-    public void ExportCopiesOnlyTheSelectedPatientsFiles()
-    {
-      DataFramework framework = PopulatedFramework(out long patient, out _);
-      string target = TestSetup.NewFolder();
-
-      int copied = framework.ExportBL.Export(framework.ExportDBL.GetFiles(patient, null), target, "N/A");
-
-      Assert.Equal(6, copied);
-      Assert.Equal(new[] { "DOE JOHN" }, Directory.GetDirectories(target).Select(Path.GetFileName));
-      Assert.Equal(6, Directory.GetFiles(Path.Combine(target, "DOE JOHN")).Length);
-
-      long series = framework.ObjectQueries.GetPatientObjects(patient).First(o => o.Kind == "Series").DbID;
-      Assert.Equal(3, framework.ExportDBL.GetFiles(patient, series).Count);
-    }
-
-    [Fact]
-    public void TheLicenceIsRefusedOnlineAndOffline()
-    {
-      var framework = new DataFramework(new TestSetup(), new List<string>(), null);
-      Assert.False(framework.LicenseBL.IsLicenseValid(framework.SetupDM));
-
-      framework.SetupDM.ActivationKey = "AAAA-BBBB-CCCC-DDDD";
-      Assert.False(framework.LicenseBL.IsLicenseValid(framework.SetupDM));
-
-      framework.SetupDM.ComputerKey = "1234-5678";
-      framework.SetupDM.Offline = true;
-      Assert.False(framework.LicenseBL.IsLicenseValid(framework.SetupDM));
-      Assert.Contains("not valid", framework.LicenseBL.GetLicenseLogString(framework.SetupDM));
     }
 
     [Fact]

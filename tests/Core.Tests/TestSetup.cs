@@ -27,9 +27,7 @@ namespace Core.Tests
       }
     }
 
-    public int FolderRefreshTimeout { get; set; }
     public string LastExportFolder { get; set; } = string.Empty;
-    public string Version => "1.0";
 
     public int GetFoldersToWatch(out IList<FolderInfo> _folders)
     {
@@ -37,40 +35,21 @@ namespace Core.Tests
       return 0;
     }
 
-    public IReadOnlyList<FolderInfo> GetFoldersToWatch(IRegistryKey _key) => Folders;
-
     public int SetFoldersToWatch(List<FolderInfo> _folders)
     {
       Folders = new List<FolderInfo>(_folders);
       return 0;
     }
 
-    public void SetFoldersToWatch(IRegistryKey _key, List<FolderInfo> _folders) => SetFoldersToWatch(_folders);
-    public int GetWindowLeft(string _window_name) => 0;
-    public int GetWindowTop(string _window_name) => 0;
-    public int GetWindowHeight(string _window_name) => 500;
-    public int GetWindowWidth(string _window_name) => 500;
-    public bool GetWindowMaximized(string _window_name) => false;
-    public void SetWindowLeft(string _window_name, int _left) { }
-    public void SetWindowTop(string _window_name, int _top) { }
-    public void SetWindowHeight(string _window_name, int _height) { }
-    public void SetWindowWidth(string _window_name, int _width) { }
-    public void SetWindowMaximized(string _window_name, bool _is_maximized) { }
     public int GetDoseDrawing() => DoseDrawing;
     public void SetDoseDrawing(int _dose_drawing) => DoseDrawing = _dose_drawing;
     public bool GetROIsVisible() => ROIsVisible;
     public void SetROIsVisible(bool _is_visible) => ROIsVisible = _is_visible;
     public bool GetIsServer() => IsServer;
-    public void SetIsServer(bool _is_server) => IsServer = _is_server;
-    public string GetDbSrvrInstanceName() => "instance";
-    public string GetDbSrvrName() => "(localdb)";
     public string GetDbName() => "test_db";
     public string GetDbConnectionString() => ConnectionString;
     public bool GetDoNotShowDbProblemWindow() => DoNotShowDbProblemWindow;
-    public void SetDoNotShowDbProblemWindow(bool _can_show) => DoNotShowDbProblemWindow = _can_show;
-    public int GetSourcesParallelMax() => 2;
-    public int GetFilesParallelDivider10() => 30;
-    public bool GetUseAdditionalAbsoluteYAxis() => true;
+    public void SetDoNotShowDbProblemWindow(bool _do_not_show) => DoNotShowDbProblemWindow = _do_not_show;
 
     /// <summary>
     /// A fresh temporary folder.

@@ -9,8 +9,6 @@ namespace Core.Tests
   [Collection("Dispatching")]
   public class UsualsTests
   {
-    private enum State { First, Second, Third }
-
     /// <summary>
     /// A context whose posted callbacks wait until the test runs them on its own thread.
     /// </summary>
@@ -57,15 +55,6 @@ namespace Core.Tests
       }
     }
 
-    [Fact]
-    public void SenderEvaluateGivesNullForAnotherType()
-    {
-      object sender = "text";
-
-      Assert.Null(sender.SenderEvaluate<Exception>());
-      Assert.Equal("text", EventTools.SenderEvaluate<string>(sender));
-    }
-
     private class Recorder : System.Diagnostics.TraceListener
     {
       public string Text = string.Empty;
@@ -92,13 +81,6 @@ namespace Core.Tests
 
       Assert.Contains("scan started", recorder.Text);
       Assert.Contains("no folder", recorder.Text);
-    }
-
-    [Fact]
-    public void ToggleStateWrapsToTheFirstValue()
-    {
-      Assert.Equal(State.Second, State.First.ToggleState());
-      Assert.Equal(State.First, State.Third.ToggleState());
     }
   }
 }

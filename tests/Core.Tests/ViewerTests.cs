@@ -15,13 +15,9 @@ namespace Core.Tests
     /// The viewer of the patient's plan as App.CreateNewImageViewerViewModel builds it, in a
     /// 200 x 200 viewport: 10 pixels a millimetre, patient point (0, 0) at the centre.
     /// </summary>
-    private static ImageView_VM OpenPlan(out TestSetup _setup)
+    private static ImageView_VM OpenPlan()
     {
-      string folder = TestSetup.NewFolder();
-      TestDicom.WriteTwoPatients(folder);
-      _setup = new TestSetup(folder);
-      DataFramework framework = TestSetup.Populated(_setup);
-      long patient = framework.GetPatientProvider(null, new DataModelAbstraction.PatientSortRule(DataModelAbstraction.PatientSortProperty.ID, DataModelAbstraction.SortDirection.Ascending)).PatientsRange(0, 1)[0].DbID;
+      DataFramework framework = OpeningTests.PopulatedFramework(out long patient);
       var plan = OpeningTests.Open(framework, patient, "Plan") as IPlan;
 
       var view = new ImageView_VM(framework, new ROIs_VM_BL(), new UnitsConverter_VM(), null);
@@ -35,7 +31,7 @@ namespace Core.Tests
     [Fact]
     public void ScrollingStaysWithinTheSeries()
     {
-      ImageView_VM view = OpenPlan(out _);
+      ImageView_VM view = OpenPlan();
 
       Assert.Equal(1, view.SliceIndex);
       Assert.Equal(2, view.FrameSliderPosition.MaxPosition);
@@ -51,7 +47,7 @@ namespace Core.Tests
     [Fact]
     public void ZoomKeepsThePointAndResetRestoresTheView()
     {
-      ImageView_VM view = OpenPlan(out _);
+      ImageView_VM view = OpenPlan();
       Assert.Equal(new[] { 0.0, 0.0, 2.5 }, view.CoordinateSystemServices.ToPatient(100, 100));
 
       double[] before = view.CoordinateSystemServices.ToPatient(150, 60);
@@ -72,7 +68,7 @@ namespace Core.Tests
     [Fact]
     public void TheDoseUnderAPointIsTheNearestVoxelScaled()
     {
-      ImageView_VM view = OpenPlan(out TestSetup setup);
+      ImageView_VM view = OpenPlan();
 
       Assert.True(view.DoseServices.IsDoseToDisplay);
       Assert.Equal(1.1, view.DoseServices.GetDoseAt(100, 140).Value, 6);
@@ -89,7 +85,7 @@ namespace Core.Tests
     [Fact]
     public void ROIsShowOnTheirSliceAndThePolylineUnderAPointIsFound()
     {
-      ImageView_VM view = OpenPlan(out _);
+      ImageView_VM view = OpenPlan();
       ROI_VM ptv = view.ROIServices.ROIs.Single();
 
       Assert.True(view.ROIServices.AreROIsToDisplay);

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 
 namespace EventSourceHelper
@@ -11,12 +10,6 @@ namespace EventSourceHelper
   {
     public static int Main(string[] _args)
     {
-      if (_args.Length != 1)
-      {
-        Console.Error.WriteLine("usage: RTmedesConfiguration <event source>");
-        return 1;
-      }
-
       if (!EventLog.SourceExists(_args[0]))
       {
         EventLog.CreateEventSource(_args[0], "Application");

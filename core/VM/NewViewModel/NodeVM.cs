@@ -106,14 +106,11 @@ namespace VM.NewViewModel
     {
       Patient = _patient;
       PlanBL = _patient.PlanBL;
-      Label = _plan.Label;
     }
 
     public PatientVM Patient { get; }
 
     public INewBL_Plan PlanBL { get; }
-
-    public string Label { get; }
   }
 
   public class SeriesVM : NodeVM
