@@ -26,7 +26,7 @@ namespace Telvivel
     private bool? mROIsVisible = null;
     private bool? mIsServer = null;
     private bool? mDoNotShowDbProblemWindow = null;
-    private bool? mWindowMaximized = null;
+    private Dictionary<string, bool> mWindowMaximized = new Dictionary<string, bool>();
     private bool? mUseAdditionalAbsoluteYAxis = null;
 
     private const string mSubKey = @"Software\Weltelor Software\RTmedes\";
@@ -165,7 +165,10 @@ namespace Telvivel
             // The registry is read only on the first call; later calls serve the cache. The nested
             // lock on mFoldersLock in the called overload succeeds because Monitor locks are
             // reentrant on the same thread.
-            GetFoldersToWatch(new OurRegistryKey(Registry.CurrentUser.OpenSubKey(mKeyFoldersToWatch)));
+            using (OurRegistryKey folderToWatch = new OurRegistryKey(Registry.CurrentUser.OpenSubKey(mKeyFoldersToWatch)))
+            {
+              GetFoldersToWatch(folderToWatch);
+            }
           }
 
           // A new list is handed out, so callers cannot add to or remove from the cached mFolders.
@@ -220,30 +223,32 @@ namespace Telvivel
           {
             if (value != null)
             {
-              IRegistryKey itemKey = _key.OpenSubKey(value);
-              if (itemKey != null)
+              using (IRegistryKey itemKey = _key.OpenSubKey(value))
               {
-                FolderInfo folder = new FolderInfo();
-
-                // A missing LockedState becomes 0, since Convert.ToInt32(null) returns 0.
-                folder.LockedState = Convert.ToInt32(itemKey.GetValue("LockedState"));
-                folder.LockedSince = null;
-
-                object obj = itemKey.GetValue("LockedSince");
-                if (obj != null)
+                if (itemKey != null)
                 {
-                  // An empty LockedSince leaves null instead of reaching Convert.ToDateTime.
-                  if (obj.ToString()?.Length > 0)
+                  FolderInfo folder = new FolderInfo();
+
+                  // A missing LockedState becomes 0, since Convert.ToInt32(null) returns 0.
+                  folder.LockedState = Convert.ToInt32(itemKey.GetValue("LockedState"));
+                  folder.LockedSince = null;
+
+                  object obj = itemKey.GetValue("LockedSince");
+                  if (obj != null)
                   {
-                    folder.LockedSince = Convert.ToDateTime(obj);
+                    // An empty LockedSince leaves null instead of reaching Convert.ToDateTime.
+                    if (obj.ToString()?.Length > 0)
+                    {
+                      folder.LockedSince = Convert.ToDateTime(obj);
+                    }
                   }
+
+                  folder.Name = itemKey.GetValue("Name") as string;
+                  string source = itemKey.GetValue("Path") as string;
+                  folder.Path = FileCommon.EndPathBySeparator(source);
+
+                  mFolders.Add(folder);
                 }
-
-                folder.Name = itemKey.GetValue("Name") as string;
-                string source = itemKey.GetValue("Path") as string;
-                folder.Path = FileCommon.EndPathBySeparator(source);
-
-                mFolders.Add(folder);
               }
             }
           }
@@ -270,13 +275,15 @@ namespace Telvivel
         // subkeys written so far, and an empty cache.
         RemoveFoldersToWatch();
 
-        OurRegistryKey folderToWatch = new OurRegistryKey(Registry.CurrentUser.CreateSubKey(mKeyFoldersToWatch));
-        if (folderToWatch == null)
+        using (OurRegistryKey folderToWatch = new OurRegistryKey(Registry.CurrentUser.CreateSubKey(mKeyFoldersToWatch)))
         {
-          return (int)SettingsErrorNums.eNoMemory;
-        }
+          if (folderToWatch == null)
+          {
+            return (int)SettingsErrorNums.eNoMemory;
+          }
 
-        SetFoldersToWatch(folderToWatch, _folders);
+          SetFoldersToWatch(folderToWatch, _folders);
+        }
 
         // ulozime si to do liste
         foreach (FolderInfo folder in _folders)
@@ -329,20 +336,21 @@ namespace Telvivel
           // Subkeys are named by list position, so three folders give Path_0, Path_1 and Path_2.
           string keyPath = mbaseValue + i;
 
-          IRegistryKey folderKey = _key.CreateSubKey(keyPath);
-
-          if (_folders[i].LockedSince != null)
+          using (IRegistryKey folderKey = _key.CreateSubKey(keyPath))
           {
-            folderKey.SetValue("LockedSince", Convert.ToDateTime(_folders[i].LockedSince));
-          }
-          else
-          {
-            folderKey.SetValue("LockedSince", null);
-          }
+            if (_folders[i].LockedSince != null)
+            {
+              folderKey.SetValue("LockedSince", Convert.ToDateTime(_folders[i].LockedSince));
+            }
+            else
+            {
+              folderKey.SetValue("LockedSince", null);
+            }
 
-          folderKey.SetValue("LockedState", Convert.ToInt32(_folders[i].LockedState));
-          folderKey.SetValue("Name", _folders[i].Name);
-          folderKey.SetValue("Path", _folders[i].Path);
+            folderKey.SetValue("LockedState", Convert.ToInt32(_folders[i].LockedState));
+            folderKey.SetValue("Name", _folders[i].Name);
+            folderKey.SetValue("Path", _folders[i].Path);
+          }
         }
       }
     }
@@ -380,13 +388,14 @@ namespace Telvivel
 
     public bool GetWindowMaximized(string _window_name)
     {
-      if (!mWindowMaximized.HasValue)
+      if (!mWindowMaximized.TryGetValue(_window_name, out bool maximized))
       {
         ReadInt(mKeyWindows + @"\" + _window_name, mMaximized, 0, out int value);
-        mWindowMaximized = Convert.ToBoolean(value);
+        maximized = Convert.ToBoolean(value);
+        mWindowMaximized[_window_name] = maximized;
       }
 
-      return mWindowMaximized.Value;
+      return maximized;
     }
 
     public void SetWindowLeft(string _window_name, int _left)
@@ -416,7 +425,7 @@ namespace Telvivel
       // The cached flag changes only when the registry write succeeded.
       if (WriteInt(mKeyWindows + @"\" + _window_name, mMaximized, Convert.ToInt32(_is_maximized)))
       {
-        mWindowMaximized = _is_maximized;
+        mWindowMaximized[_window_name] = _is_maximized;
       }
     }
 
@@ -688,21 +697,22 @@ namespace Telvivel
       _out_string = null;
       try
       {
-        OurRegistryKey rk = new OurRegistryKey(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_key));
-
-        if (rk != null)
+        using (OurRegistryKey rk = new OurRegistryKey(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(_key)))
         {
-          // Key is null when the subkey does not exist, and the default is returned with false. A
-          // value that is not a string throws InvalidCastException in the cast below and also
-          // yields the default.
-          if (rk.Key == null)
+          if (rk != null)
           {
-            _out_string = _default;
+            // Key is null when the subkey does not exist, and the default is returned with false. A
+            // value that is not a string throws InvalidCastException in the cast below and also
+            // yields the default.
+            if (rk.Key == null)
+            {
+              _out_string = _default;
 
-            return false;
+              return false;
+            }
+
+            _out_string = (string)rk.GetValue(_value);
           }
-
-          _out_string = (string)rk.GetValue(_value);
         }
       }
       catch (Exception ex)
@@ -728,11 +738,12 @@ namespace Telvivel
     {
       try
       {
-        OurRegistryKey rk = new OurRegistryKey(Microsoft.Win32.Registry.CurrentUser.CreateSubKey(_key));
-
-        if (rk != null)
+        using (OurRegistryKey rk = new OurRegistryKey(Microsoft.Win32.Registry.CurrentUser.CreateSubKey(_key)))
         {
-          rk.SetValue(_value, _valueToSet);
+          if (rk != null)
+          {
+            rk.SetValue(_value, _valueToSet);
+          }
         }
       }
       catch (Exception ex)

@@ -1,6 +1,8 @@
+using System;
+
 namespace BLCommon
 {
-  public interface IRegistryKey
+  public interface IRegistryKey : IDisposable
   {
     IRegistryKey CreateSubKey(string _name);
 

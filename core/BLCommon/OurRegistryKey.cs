@@ -27,6 +27,14 @@ namespace BLCommon
       return Key == null ? null : new OurRegistryKey(Key.CreateSubKey(_name));
     }
 
+    /// <summary>
+    /// Closes the key, so its handle is not kept until finalization.
+    /// </summary>
+    public void Dispose()
+    {
+      Key?.Dispose();
+    }
+
     public string[] GetSubKeyNames()
     {
       return Key?.GetSubKeyNames();

@@ -152,6 +152,7 @@ namespace Core.Tests
       public object GetValue(string _name) => mValues.TryGetValue(_name, out object value) ? value : null;
       public IRegistryKey OpenSubKey(string _name) => mKeys.TryGetValue(_name, out MemoryKey key) ? key : null;
       public void SetValue(string _name, object _value) => mValues[_name] = _value;
+      public void Dispose() { }
     }
 
     [Fact]
