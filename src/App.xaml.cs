@@ -1114,8 +1114,9 @@ namespace Telvivel
 
         /// <summary>
         /// The tooltip and highlight tools are permanent with priority 0. Live dose and
-        /// window/level become selectable tools. ToolTipProvider is shared by every image view, so
-        /// each call adds more tooltip info to it.
+        /// window/level become selectable tools. ToolTipProvider is shared by every image view, and
+        /// the working area shows one at a time, so each call replaces the previous view's tooltip
+        /// info.
         /// </summary>
         private void CreateTools(ImageView_VM _imageview)
         {
@@ -1126,6 +1127,7 @@ namespace Telvivel
             ITool tool_XYZ = new LiveDoseTool(DataFramework?.IsolineSetupDM.LiveIsoline,
                 _imageview?.CoordinateSystemServices, _imageview?.DoseServices, _imageview?.UnitsConverter, 
                 dose_labels_tooltip_format);
+            ToolTipProvider.TooltipInfoList.Clear();
             ToolTipProvider.AddTooltipInfo(tool_XYZ as ITooltipInfo);
             ITool highlight_tool = new HighlightTool(_imageview.ElementManager, _imageview?.CoordinateSystemServices);
             ToolTipProvider.AddTooltipInfo(highlight_tool as ITooltipInfo);

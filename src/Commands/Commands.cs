@@ -592,6 +592,7 @@ namespace Telvivel.Commands
         // Removal works only with the same delegate instance that was added, which is why the
         // wrapped handler is kept in a field.
         SelectionManager.PropertyChanged -= mSelectionManagerPropertyChanged;
+        SelectionManager = null;
       }
 
       if (_new_selection_manager == null)

@@ -110,6 +110,7 @@ namespace Telvivel.Commands
 
 			Exporter = null;
 			if (SelectionManager != null) SelectionManager.PropertyChanged -= mSelectionManagerPropertyChanged;
+			SelectionManager = null;
 
 			if (_new_selection_manager == null) return;
 

@@ -90,9 +90,19 @@ namespace Telvivel.Commands
 			StartPlanPopulation(plan_id, plan_bl);
 		}
 
-		private void ProcessPatient(PatientVM _patient)
+		/// <summary>
+		/// A failed plan lookup is logged, as a failed population is, and the placeholder stays.
+		/// </summary>
+		private async void ProcessPatient(PatientVM _patient)
 		{
-			ProcessPatientAsync(_patient);
+			try
+			{
+				await ProcessPatientAsync(_patient);
+			}
+			catch (Exception ex)
+			{
+				Log.LogManager.GetLogger()?.Error(ex);
+			}
 		}
 
 		private void ProcessSeries(SeriesVM _series)

@@ -75,6 +75,8 @@ namespace Telvivel.Commands
 				// Page to list: the list is made visible before it slides back. CurrentPatient is
 				// cleared and the page collapsed only when this animation completes.
 				patient_page.Visibility = Visibility.Visible;
+				// The collapsed list has no width until it is laid out again.
+				patient_page.UpdateLayout();
 				DoubleAnimation anim1 = new DoubleAnimation();
 				anim1.From = -patient_page.ActualWidth;
 				anim1.To = 0;

@@ -122,6 +122,8 @@ namespace Telvivel.HeaderPersisterNameSpace
       {
         c.Loaded -= OnItemsControlLoaded;
         c.Unloaded -= OnItemsControlUnloaded;
+        // A loaded control also stops following its scrolling.
+        OnItemsControlUnloaded(c, null);
       }
     }
 
@@ -143,6 +145,8 @@ namespace Telvivel.HeaderPersisterNameSpace
 
     private static void OnItemsControlUnloaded(object sender, RoutedEventArgs args)
     {
+      RemoveGroupItems(_container => _container.IsDescendantOf((ItemsControl)sender));
+
       var scroll_viewer = ((ItemsControl)sender).FindChild<ScrollViewer>();
       if (scroll_viewer == null)
       {
@@ -173,6 +177,9 @@ namespace Telvivel.HeaderPersisterNameSpace
       var scroll_content_presenter = scroll_viewer.Template.FindName("PART_ScrollContentPresenter", scroll_viewer) as ScrollContentPresenter;
       var items_control = scroll_viewer.FindParent<ItemsControl>();
       var generator = items_control.ItemContainerGenerator;
+
+      // Containers that a regrouping dropped have left every window.
+      RemoveGroupItems(_container => PresentationSource.FromVisual(_container) == null);
 
       var items = generator.Items.ToList();
       var parameters = new CommonParametersContainer
@@ -466,6 +473,22 @@ namespace Telvivel.HeaderPersisterNameSpace
       }
 
       return null;
+    }
+
+    /// <summary>
+    /// Drops the headers of the matching group containers, so that the static dictionary does not
+    /// keep containers that are gone alive.
+    /// </summary>
+    private static void RemoveGroupItems(Func<GroupItem, bool> _is_gone)
+    {
+      foreach (var pair in CurrentGroupItem.Where(_pair => _is_gone(_pair.Key)).ToList())
+      {
+        if (pair.Value.TryGetTarget(out HeaderAdorner adorner))
+        {
+          (VisualTreeHelper.GetParent(adorner) as AdornerLayer)?.Remove(adorner);
+        }
+        CurrentGroupItem.Remove(pair.Key);
+      }
     }
 
     /// <summary>

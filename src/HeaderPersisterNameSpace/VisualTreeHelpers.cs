@@ -36,7 +36,7 @@ namespace Telvivel.HeaderPersisterNameSpace
     /// Depth-first: each child's whole subtree is searched before the next sibling. Returns the
     /// first match or default.
     /// </summary>
-    public static T FindChild<T>(this FrameworkElement parent) where T : DependencyObject
+    public static T FindChild<T>(this DependencyObject parent) where T : DependencyObject
     {
       T child = default(T);
       int numVisuals = VisualTreeHelper.GetChildrenCount(parent);
@@ -59,7 +59,7 @@ namespace Telvivel.HeaderPersisterNameSpace
         }
         else
         {
-          visual = FindChild<T>(visual as FrameworkElement);
+          visual = FindChild<T>(visual);
 
           if (visual != null)
           {

@@ -54,10 +54,9 @@ namespace Telvivel.ResourceDictionaries
         private App mApp;
 
         /// <summary>
-        /// This flag is static, so every instance of this control shares it. UseViewModel resets it
-        /// so that the next added patient rebuilds the virtual list.
+        /// UseViewModel resets this flag so that the next added patient rebuilds the virtual list.
         /// </summary>
-        static bool mPatientAlreadyAdded = false;
+        bool mPatientAlreadyAdded = false;
 
         public GalleryViewControlClass()
         {
@@ -154,6 +153,12 @@ namespace Telvivel.ResourceDictionaries
                 UpdateFiltering(lFilterResult);
 
                 mPatientAlreadyAdded = false;
+
+                // ReleaseViewModel detached these, and the data framework may have been replaced
+                // since.
+                mApp.PropertyChanged -= AppChanged;
+                mApp.PropertyChanged += AppChanged;
+                AppChanged(mApp, new PropertyChangedEventArgs("DataFramework"));
             }
         }
 
@@ -194,6 +199,9 @@ namespace Telvivel.ResourceDictionaries
                     lCollectionChanged.CollectionChanged -= PatientList_CollectionChanged;
                 }
                 lGalleryViewModel.VisibilityManager.FilterTextChanged -= VisibilityManager_FilterTextChanged;
+                // Nor do the application and its data framework keep a released control.
+                mApp.PropertyChanged -= AppChanged;
+                PatientBL.PatientAdded -= mPatientAddedHandler;
                 // Release runs only after all of this control's handlers are removed.
                 lGalleryViewModel.Release();
             }

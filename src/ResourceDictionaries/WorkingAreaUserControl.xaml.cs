@@ -41,7 +41,7 @@ namespace Telvivel.ResourceDictionaries
           ViewControl.FrameSlider.Slider.Minimum = _view_model.FrameSliderPosition.MinPosition;
           ViewControl.FrameSlider.Slider.Maximum = _view_model.FrameSliderPosition.MaxPosition;
       }
-      if( DataContext != _view_model )
+      if( ViewControl.DataContext != _view_model )
       {
           DataContext = _view_model;
           ViewControl.DataContext = _view_model;
