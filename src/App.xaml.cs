@@ -386,18 +386,17 @@ namespace Telvivel
             CreateTools(res);
 
 
-            IPlan plan = _plan;
             // A plan takes precedence, and the series is assigned only when no plan is given.
-            if (plan != null)
+            if (_plan != null)
             {
-                res.Plan = plan;
+                res.Plan = _plan;
             }
             else
             { 
                 res.CurrentSeries = _series;
             }
             // Patient and series values are read before Reset and logged after it.
-            string message = plan != null ? string.Format(
+            string message = _plan != null ? string.Format(
                     "User action: Open Patient: {0}, ID: {1}, Series: {2}{3}, Plan: {4}",
                     res.CurrentPatientDICOMName, res.CurrentPatient?.ID, res.CurrentSeries?.Modality, res.CurrentSeries?.SeriesNumber, res.Plan?.Name) :
                     string.Format(
@@ -463,11 +462,6 @@ namespace Telvivel
             // Non-blocking take, shared with RefreshDb: while one of them holds the semaphore, the
             // other returns at once and does nothing.
             if (!mResetSemaphore.WaitOne(0)) return;
-
-            if (DataFramework.SetupBL.IsPredefinedFolderToWatch())
-            {
-                var folders = DataFramework.SetupBL.GetFoldersToWatch().PathList;
-            }
 
             PopulatePatientsVirtualList();
             DataFramework.PopulateDataModel();
@@ -1122,16 +1116,15 @@ namespace Telvivel
         {
             var list = new List<Tuple<int, ITool>>();
             // Null when the resource is missing.
-            string dose_labels_tooltip_format = (Application.Current as Telvivel.App)
-                .TryFindResource("DOSE_VALUE_TOOLTIP_FORMAT") as string;
-            ITool tool_XYZ = new LiveDoseTool(DataFramework?.IsolineSetupDM.LiveIsoline,
+            string dose_labels_tooltip_format = TryFindResource("DOSE_VALUE_TOOLTIP_FORMAT") as string;
+            ITool live_dose_tool = new LiveDoseTool(DataFramework?.IsolineSetupDM.LiveIsoline,
                 _imageview?.CoordinateSystemServices, _imageview?.DoseServices, _imageview?.UnitsConverter, 
                 dose_labels_tooltip_format);
             ToolTipProvider.TooltipInfoList.Clear();
-            ToolTipProvider.AddTooltipInfo(tool_XYZ as ITooltipInfo);
+            ToolTipProvider.AddTooltipInfo(live_dose_tool as ITooltipInfo);
             ITool highlight_tool = new HighlightTool(_imageview.ElementManager, _imageview?.CoordinateSystemServices);
             ToolTipProvider.AddTooltipInfo(highlight_tool as ITooltipInfo);
-            ITool boundary_tool = new WLTool((IWindowCenterWidth_VM)_imageview);
+            ITool window_level_tool = new WLTool(_imageview);
             ITool tool_tip = new ToolTipTool(_imageview?.ToolTip, ToolTipProvider);
             list.Add(new Tuple<int, ITool>(0, tool_tip));
             list.Add(new Tuple<int, ITool>(0, highlight_tool));
@@ -1141,8 +1134,8 @@ namespace Telvivel
             toolsManager.SetPermanentTools(list);
             IList<ITool> tools = new List<ITool> 
             { 
-                tool_XYZ,
-                boundary_tool
+                live_dose_tool,
+                window_level_tool
             };
             tools_VM.AddTools(tools, toolsManager);
             foreach (var item in tools_VM.Tool_VMList)
@@ -1161,7 +1154,6 @@ namespace Telvivel
             _user = string.Empty;
             _domain = string.Empty;
             string sid = string.Empty;
-            string name = string.Empty;
 
             try
             {
@@ -1173,15 +1165,14 @@ namespace Telvivel
                 {
                     // Win32_Process.GetOwner fills its out-parameters through this array, with the
                     // user at index 0 and the domain at index 1.
-                    string[] methodVoke = new string[2];
-                    mo.InvokeMethod("GetOwner", methodVoke);
-                    name = (string)mo["Name"];
-                    _user = methodVoke[0]; if (_user == null) _user = string.Empty;
-                    _domain = methodVoke[1]; if (_domain == null) _domain = string.Empty;
+                    string[] owner = new string[2];
+                    mo.InvokeMethod("GetOwner", owner);
+                    _user = owner[0]; if (_user == null) _user = string.Empty;
+                    _domain = owner[1]; if (_domain == null) _domain = string.Empty;
 
-                    string[] methodVoke2 = new string[1];
-                    mo.InvokeMethod("GetOwnerSid", methodVoke2);
-                    sid = methodVoke2[0];
+                    string[] owner_sid = new string[1];
+                    mo.InvokeMethod("GetOwnerSid", owner_sid);
+                    sid = owner_sid[0];
                     return sid;
                 }
             }
