@@ -62,7 +62,7 @@ namespace Telvivel.HeaderPersisterNameSpace
       // on the layer only while some floating header has height.
       AdornerLayerEffect = new System.Windows.Media.Effects.DropShadowEffect
       {
-        Color = new Color { A = 255, R = 0, G = 0, B = 0 },
+        Color = Colors.Black,
         Direction = 270,
         ShadowDepth = 5,
         Opacity = 0.5
@@ -195,10 +195,10 @@ namespace Telvivel.HeaderPersisterNameSpace
       foreach (var item in items)
       {
         // Each top-level group starts with no parent headers above it.
-        double pts = 0;
+        double parent_header_size = 0;
         // The viewport in presenter coordinates, with its top edge at 0.
         var view_rect = new Rect(new Point(0, 0), scroll_content_presenter.RenderSize);
-        title_size += UpdateAdorners(item, scroll_content_presenter, view_rect, ref pts, parameters);
+        title_size += UpdateAdorners(item, scroll_content_presenter, view_rect, ref parent_header_size, parameters);
       }
 
       var adorner_layer = parameters.scroll_content_presenter?.AdornerLayer;
@@ -273,12 +273,9 @@ namespace Telvivel.HeaderPersisterNameSpace
       var transformer = item_container.TransformToAncestor(_parameters.scroll_content_presenter);
       var item_container_size = item_container.RenderSize;
       var item_container_bounds = transformer.TransformBounds(new Rect(new Point(0, 0), item_container_size));
-      var relative_container_bounds = item_container.TransformToAncestor(_parent_container)
-        .TransformBounds(new Rect(new Point(0, 0), item_container_size));
 
       var intersection = Rect.Intersect(viewRect, item_container_bounds);
-      var show_floating_header = true;
-      show_floating_header = show_floating_header && intersection != Rect.Empty;
+      var show_floating_header = intersection != Rect.Empty;
       // A header floats only while its group is partly in view and its top has scrolled above the
       // viewport's top edge.
       show_floating_header = show_floating_header && item_container_bounds.Top < viewRect.Y;
@@ -380,9 +377,7 @@ namespace Telvivel.HeaderPersisterNameSpace
           {
             foreach (var child_item in group_item.Items)
             {
-              ItemContainerGenerator items_container_generator = _parameters.generator;
-
-              GroupItem child_container = items_container_generator.ContainerFromItem(child_item) as GroupItem;
+              GroupItem child_container = _parameters.generator.ContainerFromItem(child_item) as GroupItem;
               HeaderAdorner child_adorner
                 = child_container == null ? null : GetAdorner(child_container);
               if (child_adorner != null)
@@ -500,17 +495,12 @@ namespace Telvivel.HeaderPersisterNameSpace
     {
       // A missing source Expander counts as collapsed. A missing target is left alone.
       var from_expander = GetDescendantByType(_from, typeof(Expander)) as Expander;
-      var b = false;
-      b = from_expander?.IsExpanded ?? false;
-      if (b)
-      {
-        b = true;
-      }
+      var is_expanded = from_expander?.IsExpanded ?? false;
 
       var to_expander = GetDescendantByType(_to, typeof(Expander)) as Expander;
       if (to_expander != null)
       {
-        to_expander.IsExpanded = b;
+        to_expander.IsExpanded = is_expanded;
       }
     }
 
