@@ -26,8 +26,7 @@ namespace Telvivel.Commands
 			TextBox search_box = _parameter as TextBox;
 			if (search_box == null) search_box = ((Application.Current as App)?.MainWindow as MainWindow).GalleryViewControl.Search_Box;
 
-			if (search_box != null && search_box.IsEnabled) search_box.Text = ""
-				;
+			if (search_box != null && search_box.IsEnabled) search_box.Text = "";
 		}
 
 		public event EventHandler CanExecuteChanged

@@ -27,15 +27,15 @@ namespace Telvivel.Commands
       GC.WaitForPendingFinalizers();
       GC.Collect();
 
-      // Despite the name this is bytes. Example: 157286400 is logged as 150MB.
-      var bytesInGB = Process.GetCurrentProcess().WorkingSet64;
+      // In bytes. Example: 157286400 is logged as 150MB.
+      var workingSetBytes = Process.GetCurrentProcess().WorkingSet64;
 
       // Working set is physical memory as the OS reports it, so it need not drop after a
       // collection.
       LogManager.GetLogger().Info("Garbage collecting.\n" +
         "--- Memory\n" +
-        "Working set: " + Math.Round(bytesInGB / (1024.0 * 1024.0), 2) + "MB" +
-        " (" + bytesInGB + ")\n" +
+        "Working set: " + Math.Round(workingSetBytes / (1024.0 * 1024.0), 2) + "MB" +
+        " (" + workingSetBytes + ")\n" +
         "--- Instances\n" +
         "(1)  DM.ApplicationSetup: " + DM.ApplicationSetup.InstanceCount + "\n" +
         "(2)  DM.Beam: " + DM.Beam.InstanceCount + "\n" +

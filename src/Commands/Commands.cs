@@ -220,8 +220,8 @@ namespace Telvivel.Commands
       if (parameter is TextBoxEx)
       {
         var textBox = parameter as TextBoxEx;
-        var rtIsoVM = this.GetImageViewModel();
-        var plan = rtIsoVM?.Plan;
+        var imageViewModel = this.GetImageViewModel();
+        var plan = imageViewModel?.Plan;
 
         // An isoline is added only when UpdateExpresion returns false and a plan is available. The
         // expression update runs even when no image view model is found.
@@ -231,8 +231,8 @@ namespace Telvivel.Commands
           if (plan != null)
             Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
               {
-                var al = new AddIsolineCommand();
-                al.Execute(plan);
+                var addIsolineCommand = new AddIsolineCommand();
+                addIsolineCommand.Execute(plan);
               }),
               DispatcherPriority.ApplicationIdle);
         }
@@ -274,18 +274,18 @@ namespace Telvivel.Commands
     /// <returns></returns>
     public bool CanExecute(object parameter)
     {
-      BL.ISetupBL setupVM = (Application.Current as App).DataFramework.SetupBL;
-      if (setupVM == null)
+      BL.ISetupBL setupBL = (Application.Current as App).DataFramework.SetupBL;
+      if (setupBL == null)
         return false;
 
       // Refresh is offered only when there is no predefined watch folder, the database is enabled,
       // and the setup reports a server.
-      if (setupVM.IsPredefinedFolderToWatch())
+      if (setupBL.IsPredefinedFolderToWatch())
         return false;
-      if (setupVM.IsDatabaseDisabled())
+      if (setupBL.IsDatabaseDisabled())
         return false;
 
-      return setupVM.GetIsServer();
+      return setupBL.GetIsServer();
     }
 
     /// <summary>

@@ -86,9 +86,9 @@ namespace Telvivel.Commands
 			if (export_action != null) gvm?.InformationContainer.AddInformation(export_action);
 			
 			var initial_folder = setup.LastExportFolder;
-			var app_data = TheApp.TryFindResource("NAME_NOT_AVAILABLE") as string;
+			var name_not_available = TheApp.TryFindResource("NAME_NOT_AVAILABLE") as string;
 
-			Exporter.Execute(folder_services, initial_folder, app_data, out chosen_folder, export_dbl, export_bl, export_action);
+			Exporter.Execute(folder_services, initial_folder, name_not_available, out chosen_folder, export_dbl, export_bl, export_action);
 			// A null chosen folder keeps the previous LastExportFolder.
 			if (chosen_folder != null) setup.LastExportFolder = chosen_folder;
 		}

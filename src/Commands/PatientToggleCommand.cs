@@ -34,12 +34,12 @@ namespace Telvivel.Commands
 
 		public void Execute(object _parameter)
 		{
-			var gvccc = MainWindow.GalleryViewControl;
-			var gvm = gvccc.DataContext as VM.GalleryViewModel;
+			var gallery_view_control = MainWindow.GalleryViewControl;
+			var gvm = gallery_view_control.DataContext as VM.GalleryViewModel;
 
-			var patient_page = gvccc?.GetControl("NewViewListBox");
-			var page = gvccc?.GetControl("PatientPage");
-			if (patient_page == null || page == null) return;
+			var patient_list = gallery_view_control?.GetControl("NewViewListBox");
+			var patient_page = gallery_view_control?.GetControl("PatientPage");
+			if (patient_list == null || patient_page == null) return;
 
 			// Both controls move by the list's width over 0.3 s. Their RenderTransform must be a
 			// TranslateTransform for these animations.
@@ -50,46 +50,46 @@ namespace Telvivel.Commands
 			if (gvm.CurrentPatient == null)
 			{
 				// Resets the expander so the page always opens collapsed.
-				CollapseAllData(page);
+				CollapseAllData(patient_page);
 
 				VM.NewViewModel.PatientVM patient = _parameter as VM.NewViewModel.PatientVM;
 				gvm.CurrentPatient = patient;
 
-				page.Visibility = Visibility.Visible;
-				DoubleAnimation anim1 = new DoubleAnimation();
-				anim1.From = 0;
-				anim1.To = -patient_page.ActualWidth;
-				anim1.Duration = TimeSpan.FromSeconds(anim_duration);
+				patient_page.Visibility = Visibility.Visible;
+				DoubleAnimation list_animation = new DoubleAnimation();
+				list_animation.From = 0;
+				list_animation.To = -patient_list.ActualWidth;
+				list_animation.Duration = TimeSpan.FromSeconds(anim_duration);
 
-				DoubleAnimation anim2 = new DoubleAnimation();
-				anim2.From = patient_page.ActualWidth;
-				anim2.To = 0;
-				anim2.Duration = TimeSpan.FromSeconds(anim_duration);
-				anim2.Completed += ShowPageAnimationCompleted;
+				DoubleAnimation page_animation = new DoubleAnimation();
+				page_animation.From = patient_list.ActualWidth;
+				page_animation.To = 0;
+				page_animation.Duration = TimeSpan.FromSeconds(anim_duration);
+				page_animation.Completed += ShowPageAnimationCompleted;
 
-				patient_page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, anim1);
-				page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, anim2);
+				patient_list.RenderTransform.BeginAnimation(TranslateTransform.XProperty, list_animation);
+				patient_page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, page_animation);
 			}
 			else
 			{
 				// Page to list: the list is made visible before it slides back. CurrentPatient is
 				// cleared and the page collapsed only when this animation completes.
-				patient_page.Visibility = Visibility.Visible;
+				patient_list.Visibility = Visibility.Visible;
 				// The collapsed list has no width until it is laid out again.
-				patient_page.UpdateLayout();
-				DoubleAnimation anim1 = new DoubleAnimation();
-				anim1.From = -patient_page.ActualWidth;
-				anim1.To = 0;
-				anim1.Duration = TimeSpan.FromSeconds(anim_duration);
+				patient_list.UpdateLayout();
+				DoubleAnimation list_animation = new DoubleAnimation();
+				list_animation.From = -patient_list.ActualWidth;
+				list_animation.To = 0;
+				list_animation.Duration = TimeSpan.FromSeconds(anim_duration);
 
-				DoubleAnimation anim2 = new DoubleAnimation();
-				anim2.From = 0;
-				anim2.To = patient_page.ActualWidth;
-				anim2.Duration = TimeSpan.FromSeconds(anim_duration);
-				anim1.Completed += ShowListAnimationCompleted;
+				DoubleAnimation page_animation = new DoubleAnimation();
+				page_animation.From = 0;
+				page_animation.To = patient_list.ActualWidth;
+				page_animation.Duration = TimeSpan.FromSeconds(anim_duration);
+				list_animation.Completed += ShowListAnimationCompleted;
 
-				patient_page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, anim1);
-				page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, anim2);
+				patient_list.RenderTransform.BeginAnimation(TranslateTransform.XProperty, list_animation);
+				patient_page.RenderTransform.BeginAnimation(TranslateTransform.XProperty, page_animation);
 			}
 		}
 
@@ -106,12 +106,12 @@ namespace Telvivel.Commands
 		private void ShowListAnimationCompleted(object _sender, EventArgs _e)
 		{
 			if (_sender is DoubleAnimation) (_sender as DoubleAnimation).Completed -= ShowListAnimationCompleted;
-			var gvccc = MainWindow.GalleryViewControl;
-			var gvm = gvccc.DataContext as VM.GalleryViewModel;
+			var gallery_view_control = MainWindow.GalleryViewControl;
+			var gvm = gallery_view_control.DataContext as VM.GalleryViewModel;
 
-			var page = gvccc?.GetControl("PatientPage");
+			var patient_page = gallery_view_control?.GetControl("PatientPage");
 			gvm.CurrentPatient = null;
-			page.Visibility = Visibility.Collapsed;
+			patient_page.Visibility = Visibility.Collapsed;
 		}
 
 		#endregion
@@ -134,8 +134,8 @@ namespace Telvivel.Commands
 
 		private void CollapseAllData(Control _all_data_control)
 		{
-			var exp = FindElementByName<Expander>(_all_data_control, "all_data_expander");
-			if (exp != null) exp.IsExpanded = false;
+			var expander = FindElementByName<Expander>(_all_data_control, "all_data_expander");
+			if (expander != null) expander.IsExpanded = false;
 		}
 
 		/// <summary>
