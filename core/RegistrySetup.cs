@@ -310,7 +310,6 @@ namespace Telvivel
       catch (UnauthorizedAccessException ex)
       {
         Logger?.Warn(ex);
-        ex.ToString();
         return (int)SettingsErrorNums.eUnauthorized;
       }
       catch (IOException ex)
@@ -761,14 +760,14 @@ namespace Telvivel
     {
       // Every path sits under the version subkey, so each program version keeps separate settings.
       // mSubKey ends with a backslash, so version "1.3" gives mSubKey + "1.3\Settings\Folder".
-      mFoldersSettings = mSubKey + _version + @"\Settings\Folder";
-      mKeyFoldersToWatch = mSubKey + _version + @"\Settings\FoldersToWatch";
-      mKeyLastFolders = mSubKey + _version + @"\Settings\LastFolders";
-      mKeyWindows = mSubKey + _version + @"\Settings" + @"\Windows";
-      mKeyWorkingArea = mSubKey + _version + @"\Settings" + @"\WorkingArea";
-      mKeyDatabase = mSubKey + _version + @"\Settings" + @"\Database";
-      mKeyPerformance = mSubKey + _version + @"\Settings" + @"\Performance";
-      mKeyDVHSetings = mSubKey + _version + @"\Settings\DVH";
+      mFoldersSettings = mSubKey + _version + mSettings + @"\Folder";
+      mKeyFoldersToWatch = mSubKey + _version + mSettings + @"\FoldersToWatch";
+      mKeyLastFolders = mSubKey + _version + mSettings + @"\LastFolders";
+      mKeyWindows = mSubKey + _version + mSettings + @"\Windows";
+      mKeyWorkingArea = mSubKey + _version + mSettings + @"\WorkingArea";
+      mKeyDatabase = mSubKey + _version + mSettings + @"\Database";
+      mKeyPerformance = mSubKey + _version + mSettings + @"\Performance";
+      mKeyDVHSetings = mSubKey + _version + mSettings + @"\DVH";
     }
   }
 }

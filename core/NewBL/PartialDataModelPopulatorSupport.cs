@@ -16,12 +16,10 @@ namespace NewBL
   public class PartialDataModelPopulatorSupport
   {
     private readonly DataFramework mDataFramework;
-    private readonly INewBL_ObjectQueries mObjectQueries;
 
     public PartialDataModelPopulatorSupport(DataFramework _data_framework, bool _database, INewBL_ObjectQueries _object_queries, IDataModelAbstraction _data_model_abstraction)
     {
       mDataFramework = _data_framework;
-      mObjectQueries = _object_queries;
     }
 
     /// <summary>

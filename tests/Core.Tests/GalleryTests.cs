@@ -122,7 +122,7 @@ namespace Core.Tests
       long series = framework.ObjectQueries.GetPatientObjects(patient).First(o => o.Kind == "Series").DbID;
       gallery.SelectionManager.SelectionToggle(new SelectionItem(series, NodeType.Series, patient));
       var folders = new FixedFolder { Folder = TestSetup.NewFolder() };
-      var action = (BLCommon.IAction)InformationContainer.CreateExportAction();
+      var action = InformationContainer.CreateExportAction();
 
       new Export(gallery.SelectionManager).Execute(folders, "last", "N/A", out string chosen, framework.ExportDBL, framework.ExportBL, action).Wait();
 
