@@ -21,14 +21,14 @@ namespace Telvivel.ResourceDictionaries
                 return default( T );
 
             // Search immediate parent
-            DependencyObject _parent = _child_object as DependencyObject;
+            DependencyObject parent = _child_object as DependencyObject;
 
-            while( ( _parent != null ) && !( _parent is T ) )
+            while( ( parent != null ) && !( parent is T ) )
             {
-                _parent = VisualTreeHelper.GetParent( _parent );
+                parent = VisualTreeHelper.GetParent( parent );
             }
 
-            return _parent as T;
+            return parent as T;
         } /* End of func GetVisualParent<T> */
 
         /// <summary>
@@ -37,16 +37,16 @@ namespace Telvivel.ResourceDictionaries
         /// </summary>
         void ScrollBar_PreviewMouseDown( object _sender, MouseButtonEventArgs _e )
         {
-            ScrollViewer _viewport = GetVisualParent<ScrollViewer>( _sender as ScrollBar );
-            if( _viewport != null )
-                _viewport.Focus();
+            ScrollViewer viewport = GetVisualParent<ScrollViewer>( _sender as ScrollBar );
+            if( viewport != null )
+                viewport.Focus();
         } /* End of event ScrollBar_PreviewMouseDown */
 
         void ScrollViewer_PreviewMouseWheel( object _sender, MouseWheelEventArgs _e )
         {
-            ScrollViewer _viewport = _sender as ScrollViewer;
-            if( _viewport != null )
-                _viewport.Focus();
+            ScrollViewer viewport = _sender as ScrollViewer;
+            if( viewport != null )
+                viewport.Focus();
         }
 
     }

@@ -74,35 +74,35 @@ namespace Telvivel.ResourceDictionaries
 
         private void OnMouseWheel( object sender, MouseWheelEventArgs e )
         {
-            ICommand _command = null;
+            ICommand command = null;
 
             // Zoom only when Ctrl is pressed.
             if( Keyboard.Modifiers == ModifierKeys.Control )
             {
-                ZoomCommand _zoom_command = null;
+                ZoomCommand zoom_command = null;
 
                 // A zero delta has no zoom direction, so the handler returns before the tools
                 // manager sees the event.
                 if( e.Delta > 0 )
-                    _zoom_command = new ZoomInCommand();
+                    zoom_command = new ZoomInCommand();
                 else if( e.Delta < 0 )
-                    _zoom_command = new ZoomOutCommand();
+                    zoom_command = new ZoomOutCommand();
                 else
                     return;
 
                 // Zoom is centred on the cursor position relative to the sender.
-                _zoom_command.ZoomCenter = e.MouseDevice.GetPosition( sender as IInputElement ); ;
+                zoom_command.ZoomCenter = e.MouseDevice.GetPosition( sender as IInputElement );
 
-                _command = _zoom_command;
+                command = zoom_command;
             }
             else if( Keyboard.Modifiers == ModifierKeys.None )
             {
                 if( e.Delta < 0 )
-                    _command = new ScrollSliceDownCommand();
+                    command = new ScrollSliceDownCommand();
                 else
-                    _command = new ScrollSliceUpCommand();
+                    command = new ScrollSliceUpCommand();
             }
-            _command?.Execute( DataContext );
+            command?.Execute( DataContext );
             ToolsManager?.MouseWheel( sender, e );
 
         }
@@ -120,12 +120,12 @@ namespace Telvivel.ResourceDictionaries
 
         private void Canvas_MouseMove( object sender, MouseEventArgs e )
         {
-            Point _drag_point = e.MouseDevice.GetPosition( sender as IInputElement );
+            Point drag_point = e.MouseDevice.GetPosition( sender as IInputElement );
 
             // Panning needs the left button held, Ctrl held, and a PanCommand made by a
             // Ctrl-click. Releasing Ctrl mid-drag stops pan moves but keeps the mouse capture.
             if( IsLeftMouseButtonDown && Keyboard.Modifiers == ModifierKeys.Control && PanCommand != null )
-                PanCommand.MouseButtonMove( _drag_point );
+                PanCommand.MouseButtonMove( drag_point );
 
             ToolsManager?.MouseMove( sender, e );
         }
@@ -174,9 +174,9 @@ namespace Telvivel.ResourceDictionaries
                     if( element == null )
                         return;
 
-                    Point _click_point = e.MouseDevice.GetPosition( element );
+                    Point click_point = e.MouseDevice.GetPosition( element );
 
-                    PanCommand.MouseButtonDown( _click_point );
+                    PanCommand.MouseButtonDown( click_point );
 
                     Mouse.OverrideCursor = Cursors.Hand;
                     // Capturing the mouse keeps move and up events coming to this element while
