@@ -20,7 +20,7 @@ using Usuals;
 
 namespace Telvivel.ResourceDictionaries
 {
-    public partial class GalleryViewControlClass : UserControl, IComponentConnector, IStyleConnector
+    public partial class GalleryViewControlClass : UserControl
     {
         #region Properties
         /// <summary>
